@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using Finkit.CyveTor.Client.Views.DayView;
+using Finkit.CyveTor.Common.Servers.Repositories;
+using Finkit.CyveTor.Plugins;
+using Finkit.CyveTor.Plugins.Activities;
+using Finkit.CyveTor.Plugins.Folders;
+using Finkit.CyveTor.Plugins.Groups;
+using Finkit.CyveTor.Plugins.Timelines;
+using Finkit.CyveTor.Shared.AppSettings;
+using Finkit.CyveTor.Shared.Helpers;
+using Finkit.CyveTor.Shared.CyveTorGrammar;
+using Finkit.CyveTor.Shared.Time;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    public class ExchangeCalendarDayViewLoader : IDayViewLoader
+    {
+        private readonly ITimelineEntityFactory timelineEntityFactory;
+        private readonly Office365Credentials credentials;
+        private readonly Office365CalendarService office365CalenderService;
+        private readonly IPE iIpe;
+        private readonly GlobalAppSettings globalAppSettings;
+
+        public ExchangeCalendarDayViewLoader(
+            ITimelineEntityFactory timelineEntityFactory,
+            Office365Credentials credentials,
+            Office365CalendarService office365CalenderService,
+            IPE iIpe,
+            GlobalAppSettings globalAppSettings)
+        {
+            this.timelineEntityFactory = timelineEntityFactory;
+            this.credentials = credentials;
+            this.office365CalenderService = office365CalenderService;
+            this.iIpe = iIpe;
+            this.globalAppSettings = globalAppSettings;
+        }
+
+        public void BeginLoad(
+            Dictionary<Timeline, object> timelinesWithTimestamps,
+            DateTime fromLocalTime,
+            DateTime toLocalTime,
+            Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete)
+        {
+            ThreadHelper.QueueUserWorkItem(() =>
+            {
+                var fromTime = OffsetDateTime.Create(fromLocalTime, globalAppSettings.TimeZoneInfo);
+                var toTime = OffsetDateTime.Create(toLocalTime, globalAppSettings.TimeZoneInfo);
+                var fromDate = fromTime.ToDayStartDateTime().ToNetTime(globalAppSettings.TimeZoneInfo);
+                var endDate = toTime.ToDayEndDateTime().ToNetTime(globalAppSettings.TimeZoneInfo);
+
+                var result = new Dictionary<Timeline, DayViewLoadResult>();
+                foreach (var timeline in timelinesWithTimestamps.Keys)
+                {
+                    var entries = Enumerate(timeline, fromDate, endDate);
+                    result[timeline] = new DayViewLoadResult(entries, new Folder[0], null);
+                }
+
+                onLoadComplete(result, null);
+            });
+        }
+
+        private Activity[] Enumerate(Timeline timeline, int startDate, int endDate)
+        {
+            var title = "Calendar : " + timeline.DisplayString;
+            
+            var results = office365CalenderService.LoadData(credentials, startDate, endDate, title);
+            return results.ToArray();
+    	}
+    }
+}

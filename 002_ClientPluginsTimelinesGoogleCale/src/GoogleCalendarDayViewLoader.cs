@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Finkit.CyveTor.Client.Views.DayView;
+using Finkit.CyveTor.Plugins;
+using Finkit.CyveTor.Plugins.Activities;
+using Finkit.CyveTor.Plugins.Folders;
+using Finkit.CyveTor.Plugins.Groups;
+using Finkit.CyveTor.Plugins.Timelines;
+using Finkit.CyveTor.Shared.Helpers;
+using CyveTor.GoogleCalendar;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    public class GoogleCalendarDayViewLoader : IDayViewLoader
+    {
+        private readonly ITimelineEntityFactory timelineEntityFactory;
+        private readonly GoogleCalendarImporter googleCalendarImporter;
+
+        public GoogleCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory,
+            GoogleCalendarImporter googleCalendarImporter)
+        {
+            this.timelineEntityFactory = timelineEntityFactory;
+            this.googleCalendarImporter = googleCalendarImporter;
+        }
+
+        public void BeginLoad(Dictionary<Timeline, object> timelinesWithTimestamps, DateTime fromLocalTime, DateTime toLocalTime, Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete)
+        {
+            ThreadHelper.QueueUserWorkItem(delegate
+            {
+                try
+                {
+                    foreach (var timeline in timelinesWithTimestamps.Keys)
+                    {
+                        try
+                        {
+                            onLoadComplete(new[] { timeline }.ToDictionary(a => a, a => new DayViewLoadResult(
+                                        googleCalendarImporter.GetEvents(
+                                            ((GoogleCalendarTimeline)a).TimelineKey,
+                                            () => timelineEntityFactory.Create<Group>(timeline),
+                                            () => timelineEntityFactory.Create<Activity>(timeline),
+                                            ((GoogleCalendarTimeline)a).CalendarsToShow,
+                                            fromLocalTime,
+                                            toLocalTime),
+                                        new Folder[0],
+                                        null)), null);
+                        }
+                        catch (Exception ex)
+                        {
+                            onLoadComplete(new[] { timeline }.ToDictionary(a => a, a => (DayViewLoadResult)null), ex);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(a => a, a => (DayViewLoadResult)null), ex);
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows;
+
+using Finkit.CyveTor.Client.Main.Views;
+
+namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
+{
+    public partial class AddGoogleCalendarTimelineView : ViewControl
+    {
+        public AddGoogleCalendarTimelineView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport.Sql;
+
+namespace Shared.Storage.Sqlite.Reporting.ActivityReport.Updaters
+{
+    public class SqliteActivityReportDbVersionUpdater_2_3_0_0 : SqlActivityReportDbVersionUpdater_2_3_0_0
+    {
+        public SqliteActivityReportDbVersionUpdater_2_3_0_0(
+            string upgradeScript
+        )
+        {
+            CreateGetScript =
+                batchSize =>
+                    $"select ReportId, GroupId, Name, Other from Ar_Group " +
+                    $"where ReportId=@ReportId and GroupId>@LastGroupId " +
+                    $"order by GroupId limit {batchSize}";
+
+            UpgradeScript = upgradeScript;
+
+            PatchUpperKeyScript =
+                "update Ar_CommonGroupList set UpperKey = substr(UpperKey, 1,400);" +
+                "update Ar_CommonGroup set UpperKey = substr(UpperKey, 1, 400)";
+        }
+    }
+}

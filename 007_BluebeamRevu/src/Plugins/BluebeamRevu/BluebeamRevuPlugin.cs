@@ -1,0 +1,175 @@
+using Microsoft.Extensions.DependencyInjection;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Finkit.CyveTor.Shared.Helpers;
+using Finkit.CyveTor.Shared.Logging;
+using CyveTor;
+using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using CyveTor.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
+
+namespace Plugins.BluebeamRevu
+{
+    public class BluebeamRevuPluginServiceConfigurator : IServiceConfigurator
+    {
+        public void ConfigureServices(IServiceCollection services)
+        {
+            services.AddSingleton<IDocumentRetreiver, BluebeamRevuRetriever>();
+        }
+    }
+
+    [DocumentRetreiver(DocumentCacheOption = DocumentCacheOption.Cache)]
+    public class BluebeamRevuRetriever : DocumentRetreiverBase
+    {
+        protected override bool CheckForProcess(ApplicationInfo application)
+        {
+            var processName = application.ProcessName;
+
+            if (processName == null)
+            {
+                return false;
+            }
+
+            return processName.IsAnyOfIgnoringCase("Revu", "Revu64");
+        }
+
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+        {
+            if (application.ProductMajorPart == null)
+            {
+                return null;
+            }
+
+            try
+            {
+                var patternTitle = GetProjectOrDocumentFromTitle(application.WindowTitle);
+                if (patternTitle == null)
+                {
+                    return null;
+                }
+
+                GetRecordsForAnalysisVersion(application.ProductMajorPart.Value);
+                var dataRecord = _cachedRecords
+                                .GetValueOrDefault(application.ProductMajorPart.Value)
+                                ?.GetValueOrDefault(patternTitle.TrimEnd('*'));
+
+                if (dataRecord == null)
+                {
+                    ApplicationLog.WriteInfo($"Can't find record that corresponds to {patternTitle}. Check markups of your project to collect documents.");
+                    return null;
+                }
+
+                return DataRecordToDocumentInfo(dataRecord);
+            }
+            catch (Exception ex)
+            {
+                ApplicationLog.WriteError(ex);
+            }
+
+            return null;
+        }
+
+        private readonly Dictionary<int, DateTime> _cacheUpdateTimes = new Dictionary<int, DateTime>();
+        private readonly Dictionary<int, IReadOnlyDictionary<string, DocumentEntry>> _cachedRecords = new Dictionary<int, IReadOnlyDictionary<string, DocumentEntry>>();
+
+        private string GetProjectOrDocumentFromTitle(string title)
+        {
+            if (string.IsNullOrEmpty(title))
+            {
+                return null;
+            }
+
+            var firstAttempt = GetValue("/" + @"\s*(.*?)\x", title);
+
+            return firstAttempt ?? GetValue(@"\*" + @"\[" + @"(.*?)\zz" + @"_", title);
+        }
+
+        private void GetRecordsForAnalysisVersion(int analysisVersion)
+        {
+            var file = new FileInfo(GetPathToCacheProjectNames(analysisVersion));
+
+            if (!file.Exists)
+            {
+                if (!_cachedRecords.ContainsKey(analysisVersion))
+                {
+                    ApplicationLog.WriteError($"Cache file on the path {file.FullName} doesn't exist", Array.Empty<object>());
+                    _cachedRecords.Add(analysisVersion, ReadOnlyDictionary<string, DocumentEntry>.Empty);
+                }
+
+                return;
+            }
+
+            if (_cachedRecords.GetValueOrDefault(analysisVersion) != null &&
+                file.LastWriteTimeUtc == _cacheUpdateTimes.GetValueOrDefault(analysisVersion))
+            {
+                return;
+            }
+
+            _cachedRecords[analysisVersion] = GetAllDataRecords(file)
+                                            .Select(dr => new { filename = Path.GetFileNameWithoutExtension(dr.FileName), dr })
+                                            .GroupBy(obj => obj.filename)
+                                            .Select(group => group.OrderByDescending(obj => obj.dr.LastWriteTime).First())
+                                            .ToDictionary(obj => obj.filename, obj => obj.dr);
+
+            _cacheUpdateTimes[analysisVersion] = file.LastWriteTimeUtc;
+        }
+
+        private DocumentEntry[] GetAllDataRecords(FileInfo file)
+        {
+            try
+            {
+                using var fs = file.OpenRead();
+                using var reader = new BinaryReader(fs, Encoding.UTF8);
+                return DocumentFileReader.ReadEntries(reader);
+            }
+            catch (Exception ex)
+            {
+                ApplicationLog.WriteError("Exception while reading records from the file " + file.FullName + ": {0}", new object[] { ex });
+                return Array.Empty<DocumentEntry>();
+            }
+        }
+
+        private static string GetValue(string pattern, string str)
+        {
+            Match match;
+
+            try
+            {
+                match = Regex.Match(str, pattern);
+            }
+            catch (Exception ex)
+            {
+                ApplicationLog.WriteError(ex);
+                return null;
+            }
+
+            if (!match.Success && match.Groups.Count < 2)
+            {
+                return null;
+            }
+
+            return match.Groups.Cast<Group>().Skip(1).Select(g => g.ToString().Trim()).FirstOrDefault();
+        }
+
+        private DocumentInfo DataRecordToDocumentInfo(DocumentEntry dr)
+        {
+            return new DocumentInfo
+            {
+                DocumentGroupName = dr.FileName,
+                DocumentName = Path.Combine(dr.Folder, dr.FileName),
+                DocumentType = "Bluebeam Revu Project",
+            };
+        }
+
+        private string GetPathToCacheProjectNames(int analysisVersion)
+        {
+            string aswPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+
+            return Path.Combine(Path.Combine(aswPath, $"Revu-cProject-v{analysisVersion}"), "projectindex.dat");
+        }
+    }
+}

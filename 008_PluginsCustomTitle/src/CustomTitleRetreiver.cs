@@ -1,0 +1,304 @@
+using Finkit.CyveTor.Shared.Helpers;
+using Finkit.CyveTor.Shared.Logging;
+using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace Plugins.CustomTitle
+{
+    [DocumentRetreiver(
+        DocumentCacheOption = DocumentCacheOption.DiscardDocumentInfo,
+        CallOrder = 11)]
+    public class CustomTitleRetreiver: IDocumentRetreiver, IDisposable
+    {
+        private readonly object lockObject = new object();
+
+        private readonly string commonRulesDir;
+        private readonly string localRulesDir;
+        private readonly JumpListRecentFileRetriever jumpListRecentFileRetriever;
+        private readonly RecentFileCache recentFileCache;
+
+        private CustomTitleFileWatcher fileWatcher;
+        private string localRulesFilePath;
+        private string commonRulesFilePath;
+        private TitleRule[] rules;
+
+        private string LocalRulesFilePath
+        {
+            get
+            {
+                if (localRulesFilePath == null)
+                {
+                    localRulesFilePath = GetLocalRulesFilePath();
+                    InitFileWatcher();
+                }
+                return localRulesFilePath;
+            }
+        }
+
+        private string CommonRulesFilePath
+        {
+            get
+            {
+                return commonRulesFilePath ?? (commonRulesFilePath = GetCommonRulesFilePath());
+            }
+        }
+
+        private TitleRule[] Rules
+        {
+            get
+            {
+                return rules ?? (rules = ReadRules(LocalRulesFilePath).Union(ReadRules(CommonRulesFilePath)).ToArray());
+            }
+        }
+
+        public string GetCommonRulesFilePath()
+        {
+            return Path.Combine(commonRulesDir, CustomTitlePlugin.KCommonRulesFileName);
+        }
+
+        public string GetLocalRulesFilePath()
+        {
+            return Path.Combine(localRulesDir, CustomTitlePlugin.KRulesFileName);
+        }
+
+        public CustomTitleRetreiver(string commonRulesDir,
+            string localRulesDir,
+            JumpListRecentFileRetriever jumpListRecentFileRetriever)
+        {
+            this.commonRulesDir = commonRulesDir;
+            this.localRulesDir = localRulesDir;
+            this.jumpListRecentFileRetriever = jumpListRecentFileRetriever;
+            recentFileCache = new RecentFileCache();
+        }
+
+        public DocumentInfo GetDocument(ApplicationInfo application)
+        {
+            lock(lockObject)
+            {
+                if (Rules == null)
+                {
+                    return null;
+                }
+
+                var foundDocument = recentFileCache.GetOrClearFromCache(application);
+
+                if (foundDocument != null)
+                {
+                    return foundDocument;
+                }
+
+                foreach (var rule in Rules.Where(r => string.Equals(application.ProcessName, r.ProcessName, StringComparison.OrdinalIgnoreCase)))
+                {
+                    var titlePart1 = string.Empty;
+                    var titlePart2 = string.Empty;
+
+                    if (rule.GroupReplacement != null)
+                    {
+                        if (!TryCreateTitlePart(application.WindowTitle, rule.GroupPattern, rule.GroupReplacement, out string title1Front))
+                        {
+                            continue;
+                        }
+                        titlePart1 = title1Front;
+                    }
+                    else
+                    {
+                        var match1 = Regex.Match(application.WindowTitle, rule.GroupPattern);
+                        if (match1.Success && match1.Groups.Count >= 2)
+                        {
+                            for(int i = 1; i < match1.Groups.Count; i++)
+                            {
+                                titlePart1 = match1.Groups[i].ToString().Trim();
+                                if (!string.IsNullOrEmpty(titlePart1))
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                    }
+
+                    if (rule.NamePattern != null)
+                    {
+                        if (rule.NameReplacement != null)
+                        {
+                            if (!TryCreateTitlePart(application.WindowTitle, rule.NamePattern, rule.NameReplacement, out string title2Front))
+                            {
+                                continue;
+                            }
+                            titlePart2 = title2Front;
+                        }
+                        else
+                        {
+                            var match2 = Regex.Match(application.WindowTitle, rule.NamePattern);
+                            if (match2.Success && match2.Groups.Count >= 2)
+                            {
+                                for (int i = 1; i < match2.Groups.Count; i++)
+                                {
+                                    titlePart2 = match2.Groups[i].ToString().Trim();
+                                    if (!string.IsNullOrEmpty(titlePart2))
+                                    {
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    else
+                    {
+                        titlePart2 = titlePart1;
+                    }
+
+                    if (!string.IsNullOrEmpty(titlePart1))
+                    {
+                        if (jumpListRecentFileRetriever.IsEnabled)
+                        {
+                            var (path, jumpListFileRetryIsExceded) = jumpListRecentFileRetriever.GetRecentFilePathDocument(titlePart1, application.ProcessId.Value);
+                            foundDocument = new DocumentInfo
+                            {
+                                DocumentGroupName = titlePart1,
+                                DocumentName = path ?? titlePart2,
+                                DocumentType = CustomTitlePlugin.KDocumentType,
+                            };
+
+                            if (jumpListFileRetryIsExceded)
+                            {
+                                if (path != null || recentFileCache.CheckJumpListFileRetryExceeded(true))
+                                {
+                                    recentFileCache.Cache(application, foundDocument);
+                                }
+                            }
+                        }
+                        else
+                        {
+                            foundDocument = new DocumentInfo
+                            {
+                                DocumentGroupName = titlePart1,
+                                DocumentName = titlePart2,
+                                DocumentType = CustomTitlePlugin.KDocumentType,
+                            };
+
+                            recentFileCache.Cache(application, foundDocument);
+                        }
+                        return foundDocument;
+                    }
+                }
+                return null;
+            }
+        }
+
+        private bool TryCreateTitlePart(string input, string rule, string newValueRule, out string createdTitlePart)
+        {
+            var count = 0;
+            createdTitlePart = Regex.Replace(input, rule, m =>
+            {
+                count++;
+                return m.Result(newValueRule);
+            });
+            return count > 0;
+        }
+
+        public void Dispose()
+        {
+            lock(lockObject)
+            {
+                DisposeFileWatcher();
+            }
+        }
+
+        private void InitFileWatcher()
+        {
+            try
+            {
+                DisposeFileWatcher();
+                fileWatcher = new CustomTitleFileWatcher(LocalRulesFilePath);
+                fileWatcher.Changed += OnRulesFileChanged;
+                fileWatcher.Start();
+            }
+            catch (Exception ex)
+            {
+                ApplicationLog.WriteError(ex);
+            }
+        }
+
+        private void DisposeFileWatcher()
+        {
+            if (fileWatcher != null)
+            {
+                fileWatcher.Stop();
+                fileWatcher.Changed -= OnRulesFileChanged;
+                fileWatcher = null;
+            }
+        }
+
+        private void OnRulesFileChanged(object sender, EventArgs e)
+        {
+            lock (lockObject)
+            {
+                rules = null;
+            }
+        }
+
+        private static TitleRule[] ReadRules(string path)
+        {
+            try
+            {
+                string fileContent = "";
+                IOHelper.PerformIOActionWithRetry(() =>
+                {
+                    if (File.Exists(path))
+                    {
+                        fileContent = File.ReadAllText(path, Encoding.UTF8);
+                    }
+                });
+                return fileContent.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Where(line =>
+                    !line.StartsWith("#")
+                    && line.IndexOfAny(new char[] { '\t' }) > 0)
+                    .Select(line =>
+                {
+                    var splittedLine = line.Split('\t');
+                    return new TitleRule()
+                    {
+                        ProcessName = splittedLine[0].Trim(),
+                        GroupPattern = splittedLine[1].Trim(),
+                        NamePattern = GetRulePart(splittedLine, 2),
+                        GroupReplacement = GetRulePart(splittedLine, 3),
+                        NameReplacement = GetRulePart(splittedLine, 4)
+                    };
+                }).ToArray();
+            }
+            catch (Exception ex)
+            {
+                ApplicationLog.WriteError(ex);
+            }
+
+            return Array.Empty<TitleRule>();
+        }
+
+        private class TitleRule
+        {
+            public string ProcessName { get; set; }
+            public string GroupPattern { get; set; }
+            public string NamePattern { get; set; }
+            public string GroupReplacement { get; set; }
+            public string NameReplacement { get; set; }
+        }
+
+        internal static string GetRulePart(string[] ar, int index)
+        {
+            if (ar.Length <= index)
+            {
+                return null;
+            }
+            var s = ar[index]?.Trim();
+            if (s == null
+                || string.IsNullOrEmpty(s))
+            {
+                return null;
+            }
+            return s;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using CyveTor;
+using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Plugins.FileExplorer
+{
+    public class FileExplorerPluginServiceConfigurator : IServiceConfigurator
+    {
+        public void ConfigureServices(IServiceCollection services)
+        {
+            services.AddSingleton<IDocumentRetreiver, FileExplorerRetriever>();
+        }
+    }
+}

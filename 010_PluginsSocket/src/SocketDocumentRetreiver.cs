@@ -1,0 +1,21 @@
+using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+namespace Plugins.Socket;
+
+public class SocketDocumentRetreiver : IDocumentRetreiver
+{
+    private DocumentSocketServer documentSocketServer;
+
+    public SocketDocumentRetreiver()
+    {
+        documentSocketServer = new DocumentSocketServer();
+    }
+
+    public DocumentInfo GetDocument(ApplicationInfo application)
+    {
+        var processName = application.ProcessName;
+        var processId = application.ProcessId;
+
+        return DocumentSocketServer.GetDocument(processName, processId);
+    }
+}
