@@ -1,16 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Finkit.CyveTor.Client.Plugins;
-using Finkit.CyveTor.Common.Servers.Repositories;
-using Finkit.CyveTor.Plugins;
-using Finkit.CyveTor.Plugins.Activities;
-using Finkit.CyveTor.Plugins.Groups;
-using Finkit.CyveTor.Plugins.Timelines;
-using Finkit.CyveTor.Shared.AppSettings;
-using Finkit.CyveTor.Shared.Helpers;
-using Finkit.CyveTor.Shared.CyveTorGrammar;
-using Finkit.CyveTor.Shared.Time;
+using Oblatix.CyveTor.Client.Plugins;
+using Oblatix.CyveTor.Common.Servers.Repositories;
+using Oblatix.CyveTor.Plugins;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Groups;
+using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.CyveTorGrammar;
+using Oblatix.CyveTor.Shared.Time;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Concurrent;
-using Finkit.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Plugins.Timelines;
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
     public class ExchangeCalendarTimeline : Timeline

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Finkit.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Logging;
 using Microsoft.Identity.Client;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar

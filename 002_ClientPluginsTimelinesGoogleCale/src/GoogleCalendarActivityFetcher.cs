@@ -1,28 +1,28 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Finkit.CyveTor.Client.Plugins;
-using Finkit.CyveTor.Common;
-using Finkit.CyveTor.Plugins.Activities;
-using Finkit.CyveTor.Plugins.Groups;
-using Finkit.CyveTor.Plugins.Timelines;
-using Finkit.CyveTor.Shared.AppSettings;
-using Finkit.CyveTor.Shared.DayStartShifting;
-using Finkit.CyveTor.Shared.Time;
+using Oblatix.CyveTor.Client.Plugins;
+using Oblatix.CyveTor.Common;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Groups;
+using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DayStartShifting;
+using Oblatix.CyveTor.Shared.Time;
 using CyveTor.GoogleCalendar;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
     public class GoogleCalendarActivityFetcher : IActivityFetcher
     {
-        private readonly Finkit.CyveTor.Plugins.ITimelineEntityFactory timelineEntityFactory;
+        private readonly Oblatix.CyveTor.Plugins.ITimelineEntityFactory timelineEntityFactory;
         private readonly GoogleCalendarImporter googleCalendarImporter;
-        private readonly Finkit.CyveTor.Shared.AppSettings.GlobalAppSettings globalAppSettings;
+        private readonly Oblatix.CyveTor.Shared.AppSettings.GlobalAppSettings globalAppSettings;
 
         public GoogleCalendarActivityFetcher(
-            Finkit.CyveTor.Plugins.ITimelineEntityFactory timelineEntityFactory,
+            Oblatix.CyveTor.Plugins.ITimelineEntityFactory timelineEntityFactory,
             GoogleCalendarImporter googleCalendarImporter,
-            Finkit.CyveTor.Shared.AppSettings.GlobalAppSettings globalAppSettings
+            Oblatix.CyveTor.Shared.AppSettings.GlobalAppSettings globalAppSettings
         )
         {
             this.timelineEntityFactory = timelineEntityFactory;
@@ -30,7 +30,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             this.globalAppSettings = globalAppSettings;
         }
 
-        public IEnumerable<Finkit.CyveTor.Plugins.Activities.Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, Finkit.CyveTor.Shared.CyveTorGrammar.DefaultNodeBehavior defaultNodeBehavior)
+        public IEnumerable<Oblatix.CyveTor.Plugins.Activities.Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, Oblatix.CyveTor.Shared.CyveTorGrammar.DefaultNodeBehavior defaultNodeBehavior)
         {
             var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
 
@@ -41,7 +41,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 foreach (var currentEvent in googleCalendarImporter.GetEvents(
                              googleCalendarTimeline.TimelineKey,
                              () => timelineEntityFactory.Create<Group>(timeline),
-                             () => timelineEntityFactory.Create<Finkit.CyveTor.Plugins.Activities.Activity>(timeline),
+                             () => timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Activities.Activity>(timeline),
                              googleCalendarTimeline.CalendarsToShow,
                              day.AsStartDateTime((TimeSpan)dayStartShift),
                              day.AsEndDateTime((TimeSpan)dayStartShift)).OrderByDescending(a => a.EndTime))

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Finkit.CyveTor.Client.Views.DayView;
-using Finkit.CyveTor.Plugins;
-using Finkit.CyveTor.Plugins.Activities;
-using Finkit.CyveTor.Plugins.Folders;
-using Finkit.CyveTor.Plugins.Groups;
-using Finkit.CyveTor.Plugins.Timelines;
-using Finkit.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Client.Views.DayView;
+using Oblatix.CyveTor.Plugins;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Folders;
+using Oblatix.CyveTor.Plugins.Groups;
+using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Shared.Helpers;
 using CyveTor.GoogleCalendar;
 
 namespace ClientPlugins.Timelines.GoogleCalendar

@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
-using Finkit.CyveTor.Common;
-using Finkit.CyveTor.Plugins.Activities;
-using Finkit.CyveTor.Plugins.Groups;
-using Finkit.CyveTor.Shared;
-using Finkit.CyveTor.Shared.AppSettings;
-using Finkit.CyveTor.Shared.DayStartShifting;
-using Finkit.CyveTor.Shared.Reporting.ActivityReport;
+using Oblatix.CyveTor.Common;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Groups;
+using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DayStartShifting;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using CyveTor.GoogleCalendar;
 
 namespace ClientPlugins.Timelines.GoogleCalendar

@@ -1,7 +1,7 @@
-using Finkit.CyveTor.Plugins;
-using Finkit.CyveTor.Plugins.Activities;
-using Finkit.CyveTor.Plugins.Timelines;
-using Finkit.CyveTor.Shared.Plugins;
+using Oblatix.CyveTor.Plugins;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Shared.Plugins;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {

@@ -1,6 +1,6 @@
 using ClientPlugins.Timelines.GoogleCalendar;
-using Finkit.CyveTor.Shared.Plugins;
-using Finkit.CyveTor.Shared.Plugins.ServiceProviders.Manager;
+using Oblatix.CyveTor.Shared.Plugins;
+using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
 using CyveTor;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -1,5 +1,5 @@
-using Finkit.CyveTor.Plugins.Timelines;
-using Finkit.CyveTor.ApplicationModel;
+using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.ApplicationModel;
 using System;
 
 namespace ClientPlugins.Timelines.GoogleCalendar

@@ -3,15 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
-using Finkit.CyveTor.Common;
-using Finkit.CyveTor.Common.Win32.COM;
-using Finkit.CyveTor.Plugins.Activities;
-using Finkit.CyveTor.Plugins.Groups;
-using Finkit.CyveTor.Shared;
-using Finkit.CyveTor.Shared.DayStartShifting;
-using Finkit.CyveTor.Shared.Helpers;
-using Finkit.CyveTor.Shared.Logging;
-using Finkit.CyveTor.Shared.Reporting.ActivityReport;
+using Oblatix.CyveTor.Common;
+using Oblatix.CyveTor.Common.Win32.COM;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Groups;
+using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.DayStartShifting;
+using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 
 namespace ClientPlugins.Timelines.OutlookCalendar;
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Finkit.CyveTor.Plugins.Groups;
-using Finkit.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Plugins.Groups;
+using Oblatix.CyveTor.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.OutlookCalendar;
 

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Finkit.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Logging;
 
 namespace Plugins.CustomTitle;
 

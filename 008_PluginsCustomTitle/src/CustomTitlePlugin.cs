@@ -1,9 +1,9 @@
 using System;
 using System.IO;
-using Finkit.CyveTor.Shared;
-using Finkit.CyveTor.Shared.AppSettings;
-using Finkit.CyveTor.Shared.Logging;
-using Finkit.CyveTor.Shared.Plugins;
+using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Plugins;
 
 namespace Plugins.CustomTitle;
 

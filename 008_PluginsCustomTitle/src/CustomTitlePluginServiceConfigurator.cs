@@ -1,4 +1,4 @@
-using Finkit.CyveTor.Shared.Plugins.ServiceProviders.Manager;
+using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
 using CyveTor;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;

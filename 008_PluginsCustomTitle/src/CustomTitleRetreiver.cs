@@ -1,5 +1,5 @@
-using Finkit.CyveTor.Shared.Helpers;
-using Finkit.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.Logging;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using System;
 using System.IO;

@@ -1,6 +1,6 @@
 using System.Windows;
 
-using Finkit.CyveTor.Client.Main.Views;
+using Oblatix.CyveTor.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 {

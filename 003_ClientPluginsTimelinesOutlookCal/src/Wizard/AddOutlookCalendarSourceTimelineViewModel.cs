@@ -3,17 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Finkit.CyveTor.Client.Views;
-using Finkit.CyveTor.Common;
-using Finkit.CyveTor.Common.Core;
-using Finkit.CyveTor.Common.Localization;
-using Finkit.CyveTor.Common.ViewModels;
-using Finkit.CyveTor.Plugins;
-using Finkit.CyveTor.Plugins.Timelines;
-using Finkit.CyveTor.Shared;
-using Finkit.CyveTor.Shared.AppSettings;
-using Finkit.CyveTor.Shared.DayStartShifting;
-using Finkit.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Client.Views;
+using Oblatix.CyveTor.Common;
+using Oblatix.CyveTor.Common.Core;
+using Oblatix.CyveTor.Common.Localization;
+using Oblatix.CyveTor.Common.ViewModels;
+using Oblatix.CyveTor.Plugins;
+using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DayStartShifting;
+using Oblatix.CyveTor.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 {
@@ -253,7 +253,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 				outlookCalendarTimeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["TimelineEditorAddSourceTitle"];
 				outlookCalendarTimeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 60 : int.Parse(UpdateInterval));
 
-				OutlookCalendarImporter.GetEvents(outlookCalendars, UseCategories, () => m_timelineEntityFactory.Create<Finkit.CyveTor.Plugins.Groups.Group>(outlookCalendarTimeline), () => m_timelineEntityFactory.Create<Finkit.CyveTor.Plugins.Activities.Activity>(outlookCalendarTimeline), Clock.Now().Date, Clock.Now().AddDays(0).Date, m_globalAppSettings.GetSnapshot().GetDayStartShift());
+				OutlookCalendarImporter.GetEvents(outlookCalendars, UseCategories, () => m_timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Groups.Group>(outlookCalendarTimeline), () => m_timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Activities.Activity>(outlookCalendarTimeline), Clock.Now().Date, Clock.Now().AddDays(0).Date, m_globalAppSettings.GetSnapshot().GetDayStartShift());
 
 				outlookCalendarTimeline.SourceAddress = "";
 				outlookCalendarTimeline.UseCategories = UseCategories;

@@ -6,8 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Finkit.CyveTor.Shared.Helpers;
-using Finkit.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.Logging;
 using CyveTor;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using CyveTor.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
@@ -83,9 +83,9 @@ namespace Plugins.BluebeamRevu
                 return null;
             }
 
-            var firstAttempt = GetValue("/" + @"\s*(.*?)\x", title);
+            var firstAttempt = GetValue("/" + @"\s*(.*?)\z", title);
 
-            return firstAttempt ?? GetValue(@"\*" + @"\[" + @"(.*?)\zz" + @"_", title);
+            return firstAttempt ?? GetValue(@"\*" + @"\[" + @"(.*?)\]", title);
         }
 
         private void GetRecordsForAnalysisVersion(int analysisVersion)
@@ -147,7 +147,7 @@ namespace Plugins.BluebeamRevu
                 return null;
             }
 
-            if (!match.Success && match.Groups.Count < 2)
+            if (!match.Success || match.Groups.Count < 2)
             {
                 return null;
             }
