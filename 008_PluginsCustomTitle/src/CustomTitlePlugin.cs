@@ -10,6 +10,10 @@ namespace Plugins.CustomTitle;
 [Plugin]
 public class CustomTitlePlugin : IDisposable
 {
+    public const string KRulesFileName = "CustomTitleRules.txt";
+    public const string KCommonRulesFileName = "CommonCustomTitleRules.txt";
+    public const string KDocumentType = "Custom title";
+
     private readonly JumpListRecentFileRetriever _jumpListRecentFileRetriever;
 
     private readonly CustomTitleRetreiver _customTitleRetreiver;

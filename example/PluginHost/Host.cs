@@ -1,7 +1,9 @@
 // The host's part, done plainly: loads the plug-in assemblies, builds the container from their
-// service configurators (Autofac populated from the service collection) and runs their jobs.
+// service configurators (Autofac populated from the service collection), creates the [Plugin] classes
+// from it and runs their jobs.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Autofac;
@@ -10,25 +12,66 @@ using CyveTor;
 using CyveTor.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Plugins;
+using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
 
 namespace PluginHost;
 
 public class Host
 {
-    public static readonly string[] PluginAssemblies = { "Plugins.Socket", "Plugins.BluebeamRevu" };
+    public static readonly string[] PluginAssemblies =
+    {
+        "Plugins.Socket", "Plugins.BluebeamRevu", "Plugins.AutoCAD", "Plugins.FileExplorer", "Plugins.CustomTitle"
+    };
 
     public IContainer Container { get; }
 
-    public Host()
+    public GlobalAppSettings Settings { get; }
+
+    public Dictionary<Type, object> Plugins { get; } = new();
+
+    public Host(string dataDir)
     {
+        Assembly.Load("Stubs.Outside"); // the programs this machine "runs" (COM stand-ins)
+        Settings = new GlobalAppSettings(dataDir);
         var services = new ServiceCollection();
-        foreach (var type in PluginAssemblies.SelectMany(a => Assembly.Load(a).GetTypes())
-                     .Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
-            ((IServiceConfigurator)Activator.CreateInstance(type)).ConfigureServices(services);
+        services.AddSingleton(Settings);
+        var pluginTypes = new List<Type>();
+        foreach (var assembly in PluginAssemblies.Select(Assembly.Load))
+        {
+            var context = new PluginContext
+            {
+                Spec = assembly.GetName().Name,
+                AssemblyDir = Path.GetDirectoryName(assembly.Location),
+                ContentDir = Path.Combine(dataDir, "Plugins", assembly.GetName().Name)
+            };
+            foreach (var type in LoadableTypes(assembly).Where(t => !t.IsAbstract && typeof(IServiceConfigurator).IsAssignableFrom(t)))
+            {
+                var withContext = type.GetConstructor(new[] { typeof(PluginContext) }) != null;
+                var configurator = (IServiceConfigurator)(withContext ? Activator.CreateInstance(type, context) : Activator.CreateInstance(type));
+                configurator.ConfigureServices(services);
+            }
+            pluginTypes.AddRange(LoadableTypes(assembly).Where(t => t.GetCustomAttribute<PluginAttribute>() != null));
+        }
 
         var builder = new ContainerBuilder();
         builder.Populate(services);
+        pluginTypes.ForEach(t => builder.RegisterType(t).AsSelf().SingleInstance());
         Container = builder.Build();
+        pluginTypes.ForEach(t => Plugins[t] = Container.Resolve(t));
+    }
+
+    private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException ex)
+        {
+            return ex.Types.Where(t => t != null);
+        }
     }
 
     public IEnumerable<IDocumentRetreiver> DocumentRetreivers =>

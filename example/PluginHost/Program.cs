@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
@@ -7,14 +8,18 @@ using PluginHost;
 var options = args.SkipWhile(a => !a.StartsWith("--")).ToArray();
 args = args.TakeWhile(a => !a.StartsWith("--")).ToArray();
 string Option(string name) => options.SkipWhile(o => o != name).Skip(1).FirstOrDefault();
+object Value(string text) => bool.TryParse(text, out var b) ? b : int.TryParse(text, out var i) ? i : text;
 
 if (args.Length < 4 || args[0] != "document")
 {
-    Console.WriteLine("usage: document <processName> <processId> <windowTitle> [productMajor] [--wait N]");
+    Console.WriteLine("usage: document <processName> <processId> <windowTitle> [productMajor] [--hwnd N] [--wait N]");
+    Console.WriteLine("options: --data <folder> (default ./cyvetor-data), --set <Setting>=<value> (repeatable)");
     return 1;
 }
 
-var host = new Host();
+var host = new Host(Path.GetFullPath(Option("--data") ?? "cyvetor-data"));
+foreach (var setting in options.Where((o, i) => i > 0 && options[i - 1] == "--set").Select(s => s.Split('=', 2)))
+    host.Settings.Set(setting[0], Value(setting[1]));
 if (Option("--wait") is { } wait)
     Thread.Sleep(TimeSpan.FromSeconds(int.Parse(wait)));
 
@@ -23,6 +28,7 @@ var application = new ApplicationInfo
     ProcessName = args[1],
     ProcessId = int.Parse(args[2]),
     WindowTitle = args[3],
+    WindowHandle = new IntPtr(long.Parse(Option("--hwnd") ?? "0")),
     ProductMajorPart = args.Length > 4 ? int.Parse(args[4]) : null
 };
 var document = host.GetDocument(application);

@@ -15,10 +15,18 @@ public static class TestHost
     private static readonly Lazy<PluginHost.Host> host = new(() =>
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(Root, "local")).FullName);
-        return new PluginHost.Host();
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(JumpListDir).Parent.Parent.Parent.Parent.FullName);
+        Environment.SetEnvironmentVariable("CYVETOR_STUB_DATA", Directory.CreateDirectory(StubData).FullName);
+        return new PluginHost.Host(Path.Combine(Root, "data"));
     });
 
+    public static readonly string StubData = Path.Combine(Root, "stub");
+
+    public static readonly string JumpListDir = Path.Combine(Root, "config", "Microsoft", "Windows", "Recent", "AutomaticDestinations");
+
     public static PluginHost.Host Host => host.Value;
+
+    public static DocumentInfo Document(ApplicationInfo application) => Host.GetDocument(application);
 
     public static DocumentInfo Document(string processName, int processId, string title, int? productMajor = null) =>
         Host.GetDocument(new ApplicationInfo { ProcessName = processName, ProcessId = processId, WindowTitle = title, ProductMajorPart = productMajor });

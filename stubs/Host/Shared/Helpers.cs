@@ -15,3 +15,22 @@ public static class StringExtensions
     public static bool IsAnyOfIgnoringCase(this string value, params string[] candidates)
         => candidates.Any(c => string.Equals(value, c, StringComparison.OrdinalIgnoreCase));
 }
+
+public static class IOHelper
+{
+    public static void PerformIOActionWithRetry(Action action, int attempts = 3)
+    {
+        for (var attempt = 1; ; attempt++)
+        {
+            try
+            {
+                action();
+                return;
+            }
+            catch (System.IO.IOException) when (attempt < attempts)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the obfuscator's tables of hidden strings and values. It holds no values: every lookup gives the
+// type's default. Jobs that rest on a hidden value can't run here (README).
+namespace RaldarixPluginToolkit.CyveTor.EventTracker.Core.Helpers
+{
+    public static class Constants
+    {
+        public static readonly string S00004x0001c2f2 = default;
+    }
+}
