@@ -36,8 +36,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 {
                     var group = createGroup();
                     group.Color = a.Color;
-                    group.DisplayKey = group.DisplayName;
                     group.DisplayName = a.Title;
+                    group.DisplayKey = group.DisplayName;
                     group.SourceId = a.Id;
 
                     var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
@@ -61,7 +61,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                             var activity = createActivity();
 
                             activity.SourceId = $"{group.GroupId}-{b.Id}";
-                            activity.DisplayName = b.Summary + (string.IsNullOrEmpty(b.Location) ? "" : $" ${b.Location}");
+                            activity.DisplayName = b.Summary + (string.IsNullOrEmpty(b.Location) ? "" : $" ({b.Location})");
 
                             activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(b.Description);
 

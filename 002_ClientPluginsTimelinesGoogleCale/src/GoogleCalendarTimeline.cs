@@ -1,5 +1,4 @@
 using Oblatix.CyveTor.Plugins.Timelines;
-using Oblatix.CyveTor.ApplicationModel;
 using System;
 
 namespace ClientPlugins.Timelines.GoogleCalendar

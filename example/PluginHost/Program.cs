@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Oblatix.CyveTor.Plugins.Activities;
 using PluginHost;
 
 var options = args.SkipWhile(a => !a.StartsWith("--")).ToArray();
@@ -10,9 +13,10 @@ args = args.TakeWhile(a => !a.StartsWith("--")).ToArray();
 string Option(string name) => options.SkipWhile(o => o != name).Skip(1).FirstOrDefault();
 object Value(string text) => bool.TryParse(text, out var b) ? b : int.TryParse(text, out var i) ? i : text;
 
-if (args.Length < 4 || args[0] != "document")
+if (!(args.Length >= 4 && args[0] == "document" || args.Length >= 3 && args[0] == "calendar" && Host.CalendarSourceTypes.ContainsKey(args[1])))
 {
     Console.WriteLine("usage: document <processName> <processId> <windowTitle> [productMajor] [--hwnd N] [--wait N]");
+    Console.WriteLine("       calendar <" + string.Join("|", Host.CalendarSourceTypes.Keys) + "> <yyyy-MM-dd> [<TimelineOption>=<value> ...] [--days N]");
     Console.WriteLine("options: --data <folder> (default ./cyvetor-data), --set <Setting>=<value> (repeatable)");
     return 1;
 }
@@ -20,6 +24,34 @@ if (args.Length < 4 || args[0] != "document")
 var host = new Host(Path.GetFullPath(Option("--data") ?? "cyvetor-data"));
 foreach (var setting in options.Where((o, i) => i > 0 && options[i - 1] == "--set").Select(s => s.Split('=', 2)))
     host.Settings.Set(setting[0], Value(setting[1]));
+
+if (args[0] == "calendar")
+{
+    var timeline = host.CreateTimeline(Host.CalendarSourceTypes[args[1]],
+        args.Skip(3).Select(a => a.Split('=', 2)).ToDictionary(a => a[0], a => a[1]));
+    if (args[1] == "google")
+        GoogleSignIn.StoreToken(host.Contexts["ClientPlugins.Timelines.GoogleCalendar"].ContentDir, timeline.TimelineKey);
+    var date = DateTime.ParseExact(args[2], "yyyy-MM-dd", CultureInfo.InvariantCulture);
+    void Print(IEnumerable<Activity> activities)
+    {
+        foreach (var a in activities)
+            Console.WriteLine($"  {a.StartTime:yyyy-MM-dd HH:mm} - {a.EndTime:yyyy-MM-dd HH:mm}  [{a.Group?.DisplayName} #{a.Group?.Color:X8}]  {a.DisplayName}{(a.IsActive ? "" : "  (inactive)")}");
+    }
+    try
+    {
+        Console.WriteLine($"day view {date:yyyy-MM-dd}:");
+        Print(host.LoadDay(timeline, date).Activities);
+        var last = date.AddDays(int.Parse(Option("--days") ?? "1") - 1);
+        Console.WriteLine($"fetch {date:yyyy-MM-dd} to {last:yyyy-MM-dd} (newest day first):");
+        Print(host.Fetch(timeline, date, last));
+    }
+    catch (Exception ex)
+    {
+        Console.WriteLine($"error: {ex.GetBaseException().Message}");
+        return 2;
+    }
+    return 0;
+}
 if (Option("--wait") is { } wait)
     Thread.Sleep(TimeSpan.FromSeconds(int.Parse(wait)));
 

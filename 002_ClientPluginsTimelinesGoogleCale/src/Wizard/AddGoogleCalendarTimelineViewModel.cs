@@ -132,8 +132,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 		{
 			this.timelineFactory = timelineFactory;
 			this.googleCalendarService = googleCalendarService;
-			Name = Translation.Current[GoogleCalendarTimeline.TimelineTypeName];
-			Title = Translation.Current[GoogleCalendarTimeline.TimelineTypeName];
+			Name = Translation.Current[GoogleCalendarPlugin.TimelineTypeName];
+			Title = Translation.Current[GoogleCalendarPlugin.TimelineTypeName];
 			HelpTopic = WebTopics.HelpAddGoogleTimeline;
 			AuthorizeCommand = new DelegateCommand(Authorize);
 			ConnectionErrorHelpTopic = WebTopics.AuthenticationIssues;
@@ -238,10 +238,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				if (credential == null)
 					return false;
 
-				editedTimeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarTimeline.TimelineTypeName,
+				editedTimeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarPlugin.TimelineTypeName,
 					String.Empty);
 				editedTimeline.TimelineKey = tempTimelineKey;
-				editedTimeline.SourceTypeName = GoogleCalendarTimeline.TimelineTypeName;
+				editedTimeline.SourceTypeName = GoogleCalendarPlugin.TimelineTypeName;
 				editedTimeline.SourceAddress = "";
 			}
 			else

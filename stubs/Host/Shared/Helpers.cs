@@ -34,3 +34,31 @@ public static class IOHelper
         }
     }
 }
+
+public static class ThreadHelper
+{
+    public static void QueueUserWorkItem(Action action) => System.Threading.ThreadPool.QueueUserWorkItem(_ => action());
+}
+
+public static class ColorHelper
+{
+    public static int RgbValuesToColor(byte red, byte green, byte blue) => unchecked((int)0xFF000000) | red << 16 | green << 8 | blue;
+
+    /// <summary>ARGB of a "#rrggbb" or "#aarrggbb" colour; 0 when there is none.</summary>
+    public static int ToArgb(string color)
+    {
+        if (string.IsNullOrEmpty(color))
+            return 0;
+        var value = Convert.ToUInt32(color.TrimStart('#'), 16);
+        return unchecked((int)(color.Length <= 7 ? 0xFF000000 | value : value));
+    }
+}
+
+public static class EnumerableExtensions
+{
+    public static void Each<T>(this System.Collections.Generic.IEnumerable<T> items, Action<T> action)
+    {
+        foreach (var item in items)
+            action(item);
+    }
+}
