@@ -10,6 +10,7 @@ using Oblatix.CyveTor.Plugins.Timelines;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.CyveTorGrammar;
+using Oblatix.CyveTor.Shared.DayStartShifting;
 using Oblatix.CyveTor.Shared.Time;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
@@ -44,11 +45,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             Func<Group> group = () => timelineEntityFactory.Create<Group>(timeline);
             Func<Activity> calendarEvent = () => timelineEntityFactory.Create<Activity>(timeline);
             
-            var results = office365CalenderService.LoadData(credentials, startDate, endDate, title);
-            results.Sort(new CalendarKeyComparer());
-            var enumerable = results
-                .OrderBy(a => a.EndTime)
-                .GroupMerge(group, calendarEvent);
+            var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+            if (exchangeTimeline.AccessToken != null)
+                credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+            var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
+            var enumerable = Enumerable.Range(startDate, endDate - startDate + 1).Reverse().SelectMany(day => ExchangeCalendarImporter.GetEvents(exchangeTimeline,
+                group, calendarEvent, day.AsStartDateTime(dayStartShift), day.AsEndDateTime(dayStartShift), office365CalenderService, iIpe.Decrypt, dayStartShift)
+                .OrderByDescending(a => a.EndTime));
 
             foreach (var activity in enumerable)
             {

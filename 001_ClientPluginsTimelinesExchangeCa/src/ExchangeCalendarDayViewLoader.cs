@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Oblatix.CyveTor.Client.Views.DayView;
 using Oblatix.CyveTor.Common.Servers.Repositories;
 using Oblatix.CyveTor.Plugins;
@@ -10,6 +11,7 @@ using Oblatix.CyveTor.Plugins.Timelines;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.CyveTorGrammar;
+using Oblatix.CyveTor.Shared.DayStartShifting;
 using Oblatix.CyveTor.Shared.Time;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
@@ -64,7 +66,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             var title = "Calendar : " + timeline.DisplayString;
             
-            var results = office365CalenderService.LoadData(credentials, startDate, endDate, title);
+            var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+            if (exchangeTimeline.AccessToken != null)
+                credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+            var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
+            var results = Enumerable.Range(startDate, endDate - startDate + 1).SelectMany(day => ExchangeCalendarImporter.GetEvents(exchangeTimeline,
+                () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline),
+                day.AsStartDateTime(dayStartShift), day.AsEndDateTime(dayStartShift), office365CalenderService, iIpe.Decrypt, dayStartShift));
             return results.ToArray();
     	}
     }

@@ -31,13 +31,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             if (legacyUsernameExists && legacyPasswordExists)
             {
                 var calendarItems = ExchangeCalendarService.GetCalendarItems((string)username, decryptPassword((string)password),
-                    from.AddDays(1), to.AddDays(1));
+                    from, to);
                 return ProcessEventsLegacy(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to, dayStartShift);
             }
 
             if (timeline.AccessToken != null)
             {
-                var calendarItems = office365CalenderService.GetCalendarItems(from.AddDays(1), to.AddDays(1), timeline).Result;
+                var calendarItems = office365CalenderService.GetCalendarItems(from, to, timeline).Result;
                 var timezoneSetting = office365CalenderService.GetTimezoneSetting(timeline).Result;
                 return ProcessEvents(getNewActivity, getNewGroup, calendarItems, from, to, dayStartShift, timezoneSetting);
             }

@@ -35,6 +35,18 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             set { Properties["SerializedTokenCacheFormat"] = value; }
         }
 
+        public string Username
+        {
+            get { return GetPropertyValueOrDefault<string>("Username"); }
+            set { Properties["Username"] = value; }
+        }
+
+        public string Password
+        {
+            get { return GetPropertyValueOrDefault<string>("Password"); }
+            set { Properties["Password"] = value; }
+        }
+
         public string ExchangeCalendarId
         {
             get { return GetPropertyValueOrDefault<string>("ExchangeCalendarId"); }

@@ -53,7 +53,7 @@ public class Office365CalendarService
             }
             else
             {
-                await authentication.RefreshTokenSilentlyAsync(forceTokenIssue: false, cancellationToken).ConfigureAwait(false);
+                await authentication.RefreshTokenSilentlyAsync(shouldAuthenticate: false, cancellationToken).ConfigureAwait(false);
             }
 
             if (timeline != null)

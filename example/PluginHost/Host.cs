@@ -16,8 +16,10 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Oblatix.CyveTor.Client.ActivityTimelines;
 using Oblatix.CyveTor.Client.Plugins;
+using Oblatix.CyveTor.Client.Timelines.Messaging;
 using Oblatix.CyveTor.Client.Views.DayView;
 using Oblatix.CyveTor.Common;
+using Oblatix.CyveTor.Common.Servers.Repositories;
 using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Timelines;
@@ -35,13 +37,15 @@ public class Host
     public static readonly string[] PluginAssemblies =
     {
         "Plugins.Socket", "Plugins.BluebeamRevu", "Plugins.AutoCAD", "Plugins.FileExplorer", "Plugins.CustomTitle",
-        "ClientPlugins.Timelines.GoogleCalendar"
+        "ClientPlugins.Timelines.GoogleCalendar", "ClientPlugins.Timelines.ExchangeCalendar"
     };
 
     /// <summary>The source type that each <c>calendar</c> command names.</summary>
     public static readonly Dictionary<string, string> CalendarSourceTypes = new()
     {
-        ["google"] = "CyveTor/GoogleCalendar"
+        ["google"] = "CyveTor/GoogleCalendar",
+        ["exchange"] = "CyveTor/ExchangeCalendar",
+        ["exchange-legacy"] = "CyveTor/ExchangeCalendar"
     };
 
     public IContainer Container { get; }
@@ -65,6 +69,8 @@ public class Host
         services.AddSingleton<ISourceTypeRegistry>(Registry);
         services.AddSingleton<ITimelineFactory>(Registry);
         services.AddSingleton<ITimelineEntityFactory>(Registry);
+        services.AddSingleton<IPE, PE>();
+        services.AddSingleton<TimelinesMessageClient>();
         var pluginTypes = new List<Type>();
         foreach (var assembly in PluginAssemblies.Select(Assembly.Load))
         {

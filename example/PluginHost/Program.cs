@@ -7,6 +7,7 @@ using System.Threading;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Oblatix.CyveTor.Plugins.Activities;
 using PluginHost;
+using Stubs.Outside;
 
 var options = args.SkipWhile(a => !a.StartsWith("--")).ToArray();
 args = args.TakeWhile(a => !a.StartsWith("--")).ToArray();
@@ -29,6 +30,9 @@ if (args[0] == "calendar")
 {
     var timeline = host.CreateTimeline(Host.CalendarSourceTypes[args[1]],
         args.Skip(3).Select(a => a.Split('=', 2)).ToDictionary(a => a[0], a => a[1]));
+    using var graph = args[1] == "exchange" && !options.Any(o => o.StartsWith("Office365GraphAddress=")) ? new GraphServer() : null;
+    if (graph != null)
+        host.Settings.Set("Office365GraphAddress", graph.BaseAddress);
     if (args[1] == "google")
         GoogleSignIn.StoreToken(host.Contexts["ClientPlugins.Timelines.GoogleCalendar"].ContentDir, timeline.TimelineKey);
     var date = DateTime.ParseExact(args[2], "yyyy-MM-dd", CultureInfo.InvariantCulture);

@@ -7,3 +7,11 @@ namespace RaldarixPluginToolkit.CyveTor.EventTracker.Core.Helpers
         public static readonly string S00004x0001c2f2 = default;
     }
 }
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    public static class DataTables
+    {
+        public static double GetDouble(int index) => default;
+    }
+}

@@ -17,12 +17,16 @@ public static class TestHost
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(Root, "local")).FullName);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(JumpListDir).Parent.Parent.Parent.Parent.FullName);
         Environment.SetEnvironmentVariable("CYVETOR_STUB_DATA", Directory.CreateDirectory(StubData).FullName);
-        return new PluginHost.Host(Path.Combine(Root, "data"));
+        var created = new PluginHost.Host(Path.Combine(Root, "data"));
+        created.Settings.Set("Office365GraphAddress", Graph.BaseAddress);
+        return created;
     });
 
     public static readonly string StubData = Path.Combine(Root, "stub");
 
     public static readonly string JumpListDir = Path.Combine(Root, "config", "Microsoft", "Windows", "Recent", "AutomaticDestinations");
+
+    public static readonly Stubs.Outside.GraphServer Graph = new();
 
     public static PluginHost.Host Host => host.Value;
 

@@ -16,6 +16,8 @@ namespace Oblatix.CyveTor.Shared.AppSettings
 
         public GlobalAppSettings(string dataDir) => _values["DataDir"] = dataDir;
 
+        public TimeZoneInfo TimeZoneInfo => GetSnapshot().Get<TimeZoneInfo>("TimeZoneInfo") ?? TimeZoneInfo.Local;
+
         public IGlobalAppSettingsSnapshot GetSnapshot() => new Snapshot(new Dictionary<string, object>(_values));
 
         public void Set(string name, object value)

@@ -10,6 +10,11 @@ namespace Oblatix.CyveTor.Shared
         public static DateTime Now() => DateTime.Now;
     }
 
+    public static class SharedDateTimeHelper
+    {
+        public static string FormatIso8601(DateTimeOffset time) => time.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+    }
+
     public static class DateTimeHelper
     {
         /// <summary>The calendar date of a date-time that carries no day-start shift (an all-day event's date).</summary>
@@ -29,6 +34,9 @@ namespace Oblatix.CyveTor.Shared.DayStartShifting
 
         public static DateTime AsEndDateTime(int day, TimeSpan dayStartShift) => AsStartDateTime(day + 1, dayStartShift);
 
+        /// <summary>The unshifted time of a shifted one: a day's start becomes its midnight.</summary>
+        public static DateTime GetShiftedTime(this DateTime dateTime, TimeSpan dayStartShift) => dateTime - dayStartShift;
+
         /// <summary>The date of the (shifted) day that the date-time lies in.</summary>
         public static DateTime AsStartDate(this DateTime dateTime, TimeSpan dayStartShift) => (dateTime - dayStartShift).Date;
     }
@@ -37,6 +45,25 @@ namespace Oblatix.CyveTor.Shared.DayStartShifting
 namespace Oblatix.CyveTor.Shared.Time
 {
     using Oblatix.CyveTor.Shared.DayStartShifting;
+
+    /// <summary>A moment in a time zone, for the day numbers of a day view's range.</summary>
+    public class OffsetDateTime
+    {
+        private readonly DateTime _dayOfTime;
+
+        private OffsetDateTime(DateTime dayOfTime) => _dayOfTime = dayOfTime;
+
+        public static OffsetDateTime Create(DateTime localTime, TimeZoneInfo timeZone) => new(localTime);
+
+        /// <summary>The day that starts at this moment.</summary>
+        public OffsetDateTime ToDayStartDateTime() => new(_dayOfTime);
+
+        /// <summary>The day that ends at this moment.</summary>
+        public OffsetDateTime ToDayEndDateTime() => new(_dayOfTime.AddDays(-1));
+
+        /// <summary>The day's number.</summary>
+        public int ToNetTime(TimeZoneInfo timeZone) => DateOnly.FromDateTime(_dayOfTime).DayNumber;
+    }
 
     public static class DayNumberExtensions
     {

@@ -76,7 +76,7 @@ namespace Oblatix.CyveTor.Client.Plugins
     }
 
     /// <summary>The host's registries and factories in one plain object.</summary>
-    public class TimelineRegistry : Oblatix.CyveTor.Client.ActivityTimelines.ITimelineTypeRegistry, ISourceTypeRegistry, ITimelineFactory, ITimelineEntityFactory
+    public class TimelineRegistry : Oblatix.CyveTor.Client.ActivityTimelines.ITimelineTypeRegistry, ISourceTypeRegistry, Oblatix.CyveTor.Common.ITimelineFactory, ITimelineEntityFactory
     {
         public Dictionary<string, TimelineType> TimelineTypes { get; } = new();
         public Dictionary<string, Func<Timeline>> TimelineFactories { get; } = new();

@@ -52,6 +52,11 @@ namespace Oblatix.CyveTor.Plugins.Timelines
 
         public T GetPropertyValueOrDefault<T>(string name) => Properties.GetValueOrDefault(name) is T value ? value : default;
     }
+}
+
+namespace Oblatix.CyveTor.Common
+{
+    using Oblatix.CyveTor.Plugins.Timelines;
 
     public interface ITimelineFactory
     {
