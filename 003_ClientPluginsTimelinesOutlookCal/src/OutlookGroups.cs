@@ -107,6 +107,6 @@ public class OutlookGroups : List<Group>
         }
 
         string groupCategories = categories.Split(';').First().Trim();
-        return FirstOrDefault((Group a) => a.DisplayName == groupCategories) ?? DefaultGroup;
+        return this.FirstOrDefault((Group a) => a.DisplayName == groupCategories) ?? DefaultGroup;
     }
 }

@@ -37,7 +37,8 @@ public class Host
     public static readonly string[] PluginAssemblies =
     {
         "Plugins.Socket", "Plugins.BluebeamRevu", "Plugins.AutoCAD", "Plugins.FileExplorer", "Plugins.CustomTitle",
-        "ClientPlugins.Timelines.GoogleCalendar", "ClientPlugins.Timelines.ExchangeCalendar"
+        "ClientPlugins.Timelines.GoogleCalendar", "ClientPlugins.Timelines.ExchangeCalendar",
+        "ClientPlugins.Timelines.OutlookCalendar"
     };
 
     /// <summary>The source type that each <c>calendar</c> command names.</summary>
@@ -45,7 +46,8 @@ public class Host
     {
         ["google"] = "CyveTor/GoogleCalendar",
         ["exchange"] = "CyveTor/ExchangeCalendar",
-        ["exchange-legacy"] = "CyveTor/ExchangeCalendar"
+        ["exchange-legacy"] = "CyveTor/ExchangeCalendar",
+        ["outlook"] = "OutlookCalendarTimeline"
     };
 
     public IContainer Container { get; }

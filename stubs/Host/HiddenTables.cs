@@ -15,3 +15,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public static double GetDouble(int index) => default;
     }
 }
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    public static class Resources
+    {
+        public static string GetString(int index) => default;
+    }
+
+    public static class Values
+    {
+        public static int GetInt(int index) => default;
+    }
+}

@@ -7,7 +7,6 @@ using Oblatix.CyveTor.Client.Views;
 using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Common.Core;
 using Oblatix.CyveTor.Common.Localization;
-using Oblatix.CyveTor.Common.ViewModels;
 using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Timelines;
 using Oblatix.CyveTor.Shared;

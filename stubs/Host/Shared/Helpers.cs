@@ -62,3 +62,13 @@ public static class EnumerableExtensions
             action(item);
     }
 }
+
+public static class RandomColorGenerator
+{
+    /// <summary>A colour picked by the key: the same key always gives the same colour.</summary>
+    public static int GetRandomColor(string key)
+    {
+        var random = new Random(key.Aggregate(17, (hash, c) => unchecked(hash * 31 + c)));
+        return ColorHelper.RgbValuesToColor((byte)random.Next(256), (byte)random.Next(256), (byte)random.Next(256));
+    }
+}
