@@ -38,7 +38,7 @@ public class Host
     {
         "Plugins.Socket", "Plugins.BluebeamRevu", "Plugins.AutoCAD", "Plugins.FileExplorer", "Plugins.CustomTitle",
         "ClientPlugins.Timelines.GoogleCalendar", "ClientPlugins.Timelines.ExchangeCalendar",
-        "ClientPlugins.Timelines.OutlookCalendar"
+        "ClientPlugins.Timelines.OutlookCalendar", "CyveTor.ClientPlugins.Timelines.FileSource"
     };
 
     /// <summary>The source type that each <c>calendar</c> command names.</summary>
@@ -47,7 +47,8 @@ public class Host
         ["google"] = "CyveTor/GoogleCalendar",
         ["exchange"] = "CyveTor/ExchangeCalendar",
         ["exchange-legacy"] = "CyveTor/ExchangeCalendar",
-        ["outlook"] = "OutlookCalendarTimeline"
+        ["outlook"] = "OutlookCalendarTimeline",
+        ["file"] = "CyveTor/File"
     };
 
     public IContainer Container { get; }

@@ -37,7 +37,7 @@ namespace Oblatix.CyveTor.Common.Localization
 
 namespace Oblatix.CyveTor.Common.Core
 {
-    public class DelegateCommand
+    public class DelegateCommand : System.Windows.Input.ICommand
     {
         private readonly Action _execute;
 
@@ -45,11 +45,17 @@ namespace Oblatix.CyveTor.Common.Core
 
         public bool CanExecute { get; set; } = true;
 
+        public event EventHandler CanExecuteChanged;
+
         public void Execute()
         {
             if (CanExecute)
                 _execute();
         }
+
+        bool System.Windows.Input.ICommand.CanExecute(object parameter) => CanExecute;
+
+        void System.Windows.Input.ICommand.Execute(object parameter) => Execute();
     }
 }
 
@@ -97,11 +103,14 @@ namespace Oblatix.CyveTor.Client.Views
 
         protected void OnCloseRequested(MessageButtons button) => CloseRequested?.Invoke(button);
 
-        protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public static class ViewHelper
     {
+        /// <summary>The host shows the view model in a dialog window; windows are not rebuilt here, so none is confirmed.</summary>
+        public static MessageButtons ShowViewModelWindow(object windowHost, object viewModel) => MessageButtons.Cancel;
+
         public static void ShowError(object windowHost, Exception error)
         {
             if (error != null)

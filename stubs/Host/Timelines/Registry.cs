@@ -102,12 +102,8 @@ namespace Oblatix.CyveTor.Client.Plugins
         public void RegisterAddTimelineViewModelFactory<T>(string sourceTypeName, Func<T> factory) where T : class =>
             AddTimelineViewModelFactories[sourceTypeName] = factory;
 
-        public Timeline Create(string timelineTypeName, string sourceAddress)
-        {
-            var timeline = TimelineFactories[timelineTypeName]();
-            timeline.SourceAddress = sourceAddress;
-            return timeline;
-        }
+        /// <summary>A new timeline from the factory registered for the type (which knows its generic type).</summary>
+        public Timeline Create(string timelineTypeName, string genericTypeName) => TimelineFactories[timelineTypeName]();
 
         /// <summary>An entity of type T for the timeline: the one registered for its type or one of its subclasses, else a plain T.</summary>
         public T Create<T>(Timeline timeline) where T : class

@@ -60,7 +60,7 @@ namespace Oblatix.CyveTor.Common
 
     public interface ITimelineFactory
     {
-        Timeline Create(string timelineTypeName, string sourceAddress);
+        Timeline Create(string timelineTypeName, string genericTypeName);
     }
 }
 
