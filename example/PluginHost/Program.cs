@@ -6,7 +6,11 @@ using System.Linq;
 using System.Threading;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Oblatix.CyveTor.Plugins.Activities;
+using Autofac;
+using Oblatix.CyveTor.Shared.Databases;
+using Oblatix.CyveTor.Shared.DocumentDb.Sql;
 using PluginHost;
+using Shared.Storage.Sqlite.Sequences;
 using Stubs.Outside;
 
 var options = args.SkipWhile(a => !a.StartsWith("--")).ToArray();
@@ -14,10 +18,31 @@ args = args.TakeWhile(a => !a.StartsWith("--")).ToArray();
 string Option(string name) => options.SkipWhile(o => o != name).Skip(1).FirstOrDefault();
 object Value(string text) => bool.TryParse(text, out var b) ? b : int.TryParse(text, out var i) ? i : text;
 
+if (args.Length == 2 && args[0] == "storage")
+{
+    using var storage = Storage.Build(Path.GetFullPath(args[1]));
+    foreach (var file in new[] { "CyveTorCore.db", "CyveTorReports.db" })
+    {
+        using var db = new SqliteQueryable(new SqlConnectionInfo(DatabaseTypes.Core, $"Data Source={Path.Combine(Path.GetFullPath(args[1]), file)}"));
+        Console.WriteLine($"{file}:");
+        foreach (var row in db.QueryAsync("select name from sqlite_master where type = 'table' order by name", null, CancellationToken.None).Result)
+            Console.WriteLine($"  {row[0]}");
+        foreach (var row in db.QueryAsync("select Name, Version from DatabaseVersion order by Name", null, CancellationToken.None).Result)
+            Console.WriteLine($"  version {row[0]} {row[1]}");
+    }
+    using var core = new SqliteQueryable(storage.Resolve<ISqlDocumentDatabaseConnectionInfoProvider>().ConnectionInfo);
+    var sequence = storage.Resolve<SqliteSequence>();
+    Console.WriteLine($"sequence Example: next {sequence.GetNextValueAsync(core, "Example", 1, true, CancellationToken.None).Result}, " +
+                      $"then by 10: {sequence.GetNextValueAsync(core, "Example", 10, true, CancellationToken.None).Result}, " +
+                      $"current {sequence.GetCurrentValueAsync(core, "Example", CancellationToken.None).Result}");
+    return 0;
+}
+
 if (!(args.Length >= 4 && args[0] == "document" || args.Length >= 3 && args[0] == "calendar" && Host.CalendarSourceTypes.ContainsKey(args[1])))
 {
     Console.WriteLine("usage: document <processName> <processId> <windowTitle> [productMajor] [--hwnd N] [--wait N]");
     Console.WriteLine("       calendar <" + string.Join("|", Host.CalendarSourceTypes.Keys) + "> <yyyy-MM-dd> [<TimelineOption>=<value> ...] [--days N]");
+    Console.WriteLine("       storage <folder>");
     Console.WriteLine("options: --data <folder> (default ./cyvetor-data), --set <Setting>=<value> (repeatable)");
     return 1;
 }

@@ -1,0 +1,1 @@
+create table Document (Key text primary key, Timestamp integer not null, Value text);

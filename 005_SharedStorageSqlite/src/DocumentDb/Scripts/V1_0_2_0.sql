@@ -1,0 +1,1 @@
+create table DatabaseRegistry (Key text primary key, Timestamp integer not null, Value text);

@@ -1,0 +1,1 @@
+create table Report (ReportId integer primary key, Key text not null unique);

@@ -1,0 +1,2 @@
+drop table if exists {tablePrefix}ActivityEntity;
+drop table if exists {tablePrefix}Activity;

@@ -1,0 +1,1 @@
+create table {tablePrefix}ActivityEntity (ActivityId integer not null, EntityId integer not null);

@@ -1,0 +1,1 @@
+create table {tablePrefix}Activity (ReportId integer not null, ActivityId integer not null, StartLocalTime text not null, StartUtcTime text not null, EndLocalTime text not null, EndUtcTime text not null, primary key (ReportId, ActivityId));

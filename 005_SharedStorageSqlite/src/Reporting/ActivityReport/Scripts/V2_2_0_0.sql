@@ -1,0 +1,1 @@
+create index {tablePrefix}Activity_Start on {tablePrefix}Activity (ReportId, StartLocalTime);

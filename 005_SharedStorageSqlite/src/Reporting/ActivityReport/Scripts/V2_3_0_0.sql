@@ -1,0 +1,1 @@
+create index {tablePrefix}Group_Name on {tablePrefix}Group (ReportId, Name);

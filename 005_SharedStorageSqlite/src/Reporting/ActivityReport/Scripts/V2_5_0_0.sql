@@ -1,0 +1,1 @@
+alter table {tablePrefix}Activity add column IsActive boolean;

@@ -1,0 +1,1 @@
+create unique index {tablePrefix}CommonGroup_Key on {tablePrefix}CommonGroup (Key);

@@ -1,0 +1,1 @@
+create table {tablePrefix}Environment (ReportId integer not null, EnvironmentId integer not null, Name text, primary key (ReportId, EnvironmentId));

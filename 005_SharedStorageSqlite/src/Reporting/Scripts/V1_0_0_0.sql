@@ -1,0 +1,1 @@
+create table {tablePrefix}Entity (EntityId integer primary key, Key text not null);

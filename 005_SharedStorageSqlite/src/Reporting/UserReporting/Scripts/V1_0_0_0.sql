@@ -1,0 +1,1 @@
+create table {tablePrefix}User (ReportId integer not null, UserId integer not null, Name text, primary key (ReportId, UserId));

@@ -1,0 +1,1 @@
+create table {tablePrefix}Screenshot (ReportId integer not null, Sequence integer not null, LocalTime text not null, UtcTime text not null, Width integer, Height integer, ApplicationChanged boolean, FileName text, FileSize integer not null default 0, ThumbnailFileSize integer not null default 0, ChangeId integer, Other text, primary key (ReportId, Sequence));

@@ -1,0 +1,1 @@
+create table Sequence (Name text primary key, Value integer not null);

@@ -1,0 +1,1 @@
+create table if not exists {tableName} (EntityType text not null, EntityKeyHash integer not null, CurrentChangeSequence integer not null, EntityId text not null, primary key (EntityType, EntityKeyHash));
