@@ -39,14 +39,21 @@ public class CustomTitleTests
         Assert.Equal(DefaultRules, File.ReadAllText(RulesFile));
         Assert.StartsWith("#", DefaultRules);
         File.AppendAllText(RulesFile, "notepad\t^(.*) - Notepad$\n");
-        Thread.Sleep(300);
 
-        var document = TestHost.Document(Window("notepad", "todo.txt - Notepad"));
+        var document = Eventually(() => TestHost.Document(Window("notepad", "todo.txt - Notepad")));
 
         Assert.Equal(("todo.txt", "todo.txt", CustomTitlePlugin.KDocumentType), (document.DocumentName, document.DocumentGroupName, document.DocumentType));
         File.AppendAllText(RulesFile, "mspaint\t^(.*) - Paint$\n");
-        Thread.Sleep(300);
-        Assert.Equal("cat.png", TestHost.Document(Window("mspaint", "cat.png - Paint")).DocumentName);
+        Assert.Equal("cat.png", Eventually(() => TestHost.Document(Window("mspaint", "cat.png - Paint"))).DocumentName);
+    }
+
+    /// <summary>The answer once the rules file's watcher has seen the change.</summary>
+    private static DocumentInfo Eventually(Func<DocumentInfo> getDocument)
+    {
+        for (var attempt = 0; attempt < 50; attempt++, Thread.Sleep(100))
+            if (getDocument() is { } document)
+                return document;
+        return null;
     }
 
     [Fact]

@@ -18,7 +18,7 @@ public class SocketTests
         await socket.ConnectAsync(new Uri("ws://localhost:3657/"), CancellationToken.None);
         await Task.Delay(50); // the server library can't take a message that arrives while it opens the session
         await socket.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, CancellationToken.None);
-        await Task.Delay(200); // a message still queued when the close arrives is dropped, as a browser's open tab never closes
+        await Task.Delay(500); // a message still queued when the close arrives is dropped, as a browser's open tab never closes
         await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
     }
 
