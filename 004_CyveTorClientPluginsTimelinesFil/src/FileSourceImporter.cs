@@ -120,6 +120,6 @@ public static class FileSourceImporter
             return TimeSpan.ParseExact(value.Trim(), settings.DurationFormat, CultureInfo.InvariantCulture);
 
         var separator = string.IsNullOrEmpty(settings.DurationDecimalSeparator) ? "." : settings.DurationDecimalSeparator;
-        return TimeSpan.FromHours((double)decimal.Parse(value.Trim().Replace(separator, "."), NumberStyles.Number, CultureInfo.InvariantCulture));
+        return TimeSpan.FromHours((double)decimal.Parse(value.Trim().Replace(separator, "."), NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture));
     }
 }

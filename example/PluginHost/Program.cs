@@ -16,7 +16,7 @@ using Stubs.Outside;
 var options = args.SkipWhile(a => !a.StartsWith("--")).ToArray();
 args = args.TakeWhile(a => !a.StartsWith("--")).ToArray();
 string Option(string name) => options.SkipWhile(o => o != name).Skip(1).FirstOrDefault();
-object Value(string text) => bool.TryParse(text, out var b) ? b : int.TryParse(text, out var i) ? i : text;
+object Value(string text) => bool.TryParse(text, out var b) ? b : int.TryParse(text, out var i) ? i : TimeSpan.TryParse(text, CultureInfo.InvariantCulture, out var t) ? t : text;
 
 if (args.Length == 2 && args[0] == "storage")
 {

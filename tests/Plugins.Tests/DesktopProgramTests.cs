@@ -12,7 +12,7 @@ public class DesktopProgramTests
     {
         var retriever = TestHost.Host.DocumentRetreivers.Single(r => r.GetType().Name == "AutoCADRetriever");
         var getDocumentInfo = retriever.GetType().GetMethod("GetDocumentInfo", BindingFlags.NonPublic | BindingFlags.Instance);
-        return (DocumentInfo)getDocumentInfo.Invoke(retriever, new object[] { new ApplicationInfo { ProcessName = "acad", ProcessId = 1, WindowTitle = title } });
+        return (DocumentInfo)getDocumentInfo.Invoke(retriever, new object[] { new ApplicationInfo { ProcessName = "cad", ProcessId = 1, WindowTitle = title } });
     }
 
     [Fact]
@@ -30,7 +30,7 @@ public class DesktopProgramTests
         Assert.Equal("/drawings/site-plan.dwg", AutoCadDocumentInfo("AutoCAD - [site-plan.dwg]").DocumentName);
         Assert.Null(AutoCadDocumentInfo("AutoCAD - [other.dwg]"));
         // The AutoCAD process name is a hidden string: the tracker's check can't pass here.
-        Assert.Null(TestHost.Document("acad", 1, "AutoCAD - [site-plan.dwg]"));
+        Assert.Null(TestHost.Document("cad", 1, "AutoCAD - [site-plan.dwg]"));
     }
 
     [Fact]

@@ -76,6 +76,8 @@ public class FileSourceTests
         Assert.Equal(new[] { "Test 13:00-15:30" },
             TestHost.Host.LoadDay(Timeline(DurationColumn with { DurationFormat = @"hh\:mm" }, content), Day).Activities
                 .Select(a => $"{a.DisplayName} {a.StartTime:HH:mm}-{a.EndTime:HH:mm}"));
+        // "," is no thousands separator: with "." it makes the row unreadable.
+        Assert.Empty(TestHost.Host.LoadDay(Timeline(DurationColumn with { DurationDecimalSeparator = "." }, content), Day).Activities);
     }
 
     [Fact]
@@ -102,7 +104,6 @@ public class FileSourceTests
         var wizard = (AddFileSourceTimelineViewModel)TestHost.Host.Registry.AddTimelineViewModelFactories["CyveTor/File"]();
         wizard.State = new TimelineEditorWizardState();
         wizard.OnViewLoaded(false);
-        wizard.ConfigureFileCommand.Execute();
         var createTimeline = typeof(AddFileSourceTimelineViewModel).GetMethod("CreateTimeline", BindingFlags.NonPublic | BindingFlags.Instance);
 
         Assert.True((bool)createTimeline.Invoke(wizard, new object[] { new CsvFileSourceViewModelSettings("/data/work.csv", DateTimeColumns) }));

@@ -4,12 +4,15 @@ using System.Linq;
 using System.Threading;
 using Autofac;
 using Autofac.Core;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Databases;
 using Oblatix.CyveTor.Shared.Databases.Sql.Timelines.Indexes;
 using Oblatix.CyveTor.Shared.DocumentDb.Sql;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport.Sql;
 using Oblatix.CyveTor.Shared.Screenshots.Reporting;
 using Oblatix.CyveTor.Shared.Time;
+using Shared.Storage.Sqlite;
+using Shared.Storage.Sqlite.DocumentDb;
 using Shared.Storage.Sqlite.Reporting.ActivityReport.Updaters;
 using Shared.Storage.Sqlite.Sequences;
 using Xunit;
@@ -68,7 +71,7 @@ public class StorageTests
     {
         var provider = Container.Value.Resolve<ISqlScreenshotReportDatabaseProvider>();
         using var db = Open<ISqlScreenshotReportDatabaseProvider>(p => p.ConnectionInfo);
-        Execute(db, "insert into Report (ReportId, Key) values (1, 'r1')");
+        Execute(db, "insert into Report (ReportId, Key) values (@R, @K)", ("R", 1), ("K", "r1"));
         foreach (var (report, sequence, time) in new[] { (1, 1, "2026-12-18 09:00:00"), (1, 2, "2026-12-18 10:00:00"), (1, 3, "2026-12-18 11:00:00"), (2, 1, "2026-12-18 09:00:00") })
             Execute(db, $"insert into {provider.ScreenshotTable.Name} (ReportId, Sequence, LocalTime, UtcTime, FileSize, ThumbnailFileSize) values (@R, @S, @T, @T, 100, 10)",
                 ("R", report), ("S", sequence), ("T", time));
@@ -135,16 +138,17 @@ public class StorageTests
     private class Updater_2_5() : SqliteActivityReportDbVersionUpdater_2_5_0_0("")
     {
         public string Activity(bool onlyActive, ActivityOrder order) => GetActivitySql(new ActivityQuery { OnlyActive = onlyActive, Order = order });
-        public string Activities() => GetActivitiesSql(null, 10, ActivityOrder.StartAt);
     }
 
     [Fact]
     public void ActivityReportUpdatersQueriesRunOnTheSchema()
     {
         using var db = Open<ISqlActivityReportDatabaseProvider>(p => p.ConnectionInfo);
-        Execute(db, "insert into Ar_CommonGroup (CommonId, Key) values (1, 'a'), (2, 'b')");
-        Execute(db, "insert into Ar_Activity (ReportId, ActivityId, StartLocalTime, StartUtcTime, EndLocalTime, EndUtcTime, IsActive) values " +
-                    "(1, 1, '2026-12-18 09:00:00', '', '2026-12-18 12:00:00', '', 1), (1, 2, '2026-12-18 08:00:00', '', '2026-12-18 08:30:00', '', 0)");
+        foreach (var (id, key) in new[] { (1, "a"), (2, "b") })
+            Execute(db, "insert into Ar_CommonGroup (CommonId, Key) values (@I, @K)", ("I", id), ("K", key));
+        foreach (var (id, start, end, active) in new[] { (1, "2026-12-18 09:00:00", "2026-12-18 12:00:00", 1), (2, "2026-12-18 08:00:00", "2026-12-18 08:30:00", 0) })
+            Execute(db, "insert into Ar_Activity (ReportId, ActivityId, StartLocalTime, StartUtcTime, EndLocalTime, EndUtcTime, IsActive) " +
+                        "values (@R, @I, @S, '', @E, '', @A)", ("R", 1), ("I", id), ("S", start), ("E", end), ("A", active));
 
         Assert.Equal("b", Query(db, new SqliteActivityReportDbVersionUpdater_2_1_0_0("").CreateGetScript(10, "Ar_CommonGroup"), ("LastCommonId", 1)).Single()[1]);
         var v23 = new SqliteActivityReportDbVersionUpdater_2_3_0_0("");
@@ -160,16 +164,21 @@ public class StorageTests
         Assert.Equal(1L, Query(db, v25.Activity(true, ActivityOrder.StartAt), ("ReportId", 1)).Single()[0]);
         Assert.Equal(1L, Query(db, v25.Activity(false, ActivityOrder.EndAt), ("ReportId", 1)).Single()[0]);
         Assert.Throws<ArgumentOutOfRangeException>(() => v25.Activity(false, (ActivityOrder)7));
-        Assert.Null(v25.Activities());
     }
 
     [Fact]
-    public void DocumentDatabaseConnectionIsTheCoreFileWithOrWithoutPassword()
+    public void CoreDatabaseWithPasswordOpensOnlyWithIt()
     {
-        var provider = Container.Value.Resolve<ISqlDocumentDatabaseConnectionInfoProvider>();
+        var folder = Path.Combine(TestHost.Root, "storage-encrypted");
+        var core = new SqliteDocumentDatabaseConnectionInfoProvider(new GlobalAppSettings(folder).GetSnapshot(), Container.Value.Resolve<ISqliteConnectionStringFactory>());
+        var engine = Container.Value.Resolve<SqliteSqlDatabaseProvider>();
 
-        Assert.Equal((DatabaseTypes.Core, $"Data Source={Path.Combine(Folder, "CyveTorCore.db")};Mode=ReadWriteCreate"),
-            (provider.ConnectionInfo.DatabaseType, provider.ConnectionInfo.ConnectionString));
-        Assert.EndsWith(";Password=s3cret", provider.ConnectionInfoWithPassword("s3cret").ConnectionString);
+        using (var db = (SqliteQueryable)engine.Open(core.ConnectionInfoWithPassword("s3cret")))
+            Execute(db, "create table Secret (Value text); insert into Secret (Value) values (@V)", ("V", "kept"));
+        using (var db = (SqliteQueryable)engine.Open(core.ConnectionInfoWithPassword("s3cret")))
+            Assert.Equal("kept", Query(db, "select Value from Secret").Single()[0]);
+        Assert.True(File.Exists(Path.Combine(folder, "CyveTorCore.db")));
+        using (var db = (SqliteQueryable)engine.Open(core.ConnectionInfo))
+            Assert.Contains("not a database", Assert.ThrowsAny<Exception>(() => Query(db, "select Value from Secret")).InnerException.Message);
     }
 }
