@@ -10,6 +10,7 @@ using Oblatix.CyveTor.Plugins.Groups;
 using Oblatix.CyveTor.Plugins.Timelines;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.CyveTorGrammar;
 using Oblatix.CyveTor.Shared.DayStartShifting;
 using Oblatix.CyveTor.Shared.Time;
@@ -46,19 +47,27 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             ThreadHelper.QueueUserWorkItem(() =>
             {
-                var fromTime = OffsetDateTime.Create(fromLocalTime, globalAppSettings.TimeZoneInfo);
-                var toTime = OffsetDateTime.Create(toLocalTime, globalAppSettings.TimeZoneInfo);
-                var fromDate = fromTime.ToDayStartDateTime().ToNetTime(globalAppSettings.TimeZoneInfo);
-                var endDate = toTime.ToDayEndDateTime().ToNetTime(globalAppSettings.TimeZoneInfo);
-
-                var result = new Dictionary<Timeline, DayViewLoadResult>();
-                foreach (var timeline in timelinesWithTimestamps.Keys)
+                try
                 {
-                    var entries = Enumerate(timeline, fromDate, endDate);
-                    result[timeline] = new DayViewLoadResult(entries, new Folder[0], null);
-                }
+                    var fromTime = OffsetDateTime.Create(fromLocalTime, globalAppSettings.TimeZoneInfo);
+                    var toTime = OffsetDateTime.Create(toLocalTime, globalAppSettings.TimeZoneInfo);
+                    var fromDate = fromTime.ToDayStartDateTime().ToNetTime(globalAppSettings.TimeZoneInfo);
+                    var endDate = toTime.ToDayEndDateTime().ToNetTime(globalAppSettings.TimeZoneInfo);
 
-                onLoadComplete(result, null);
+                    var result = new Dictionary<Timeline, DayViewLoadResult>();
+                    foreach (var timeline in timelinesWithTimestamps.Keys)
+                    {
+                        var entries = Enumerate(timeline, fromDate, endDate);
+                        result[timeline] = new DayViewLoadResult(entries, new Folder[0], null);
+                    }
+
+                    onLoadComplete(result, null);
+                }
+                catch (Exception ex)
+                {
+                    ApplicationLog.WriteError(ex);
+                    onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(a => a, a => default(DayViewLoadResult)), ex);
+                }
             });
         }
 

@@ -36,7 +36,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 .AcquireTokenInteractive(AuthenticationConstants.GraphScopes)
                 .ExecuteAsync(cancellationToken);
 
-            _globalCredentials.SetGlobalCredentials(authenticationResult, _tokenCache, "authenticateAsync");
+            _globalCredentials.SetGlobalCredentials(authenticationResult, _tokenCache, MsalCacheFormat);
         }
 
         public async Task RefreshTokenSilentlyAsync(bool shouldAuthenticate, CancellationToken cancellationToken)
@@ -63,7 +63,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     .AcquireTokenSilent(AuthenticationConstants.GraphScopes, accounts.FirstOrDefault())
                     .ExecuteAsync();
 
-                _globalCredentials.SetGlobalCredentials(authenticationResult, _tokenCache, "refreshTokenSilently");
+                _globalCredentials.SetGlobalCredentials(authenticationResult, _tokenCache, MsalCacheFormat);
             }
             catch (MsalUiRequiredException)
             {
@@ -72,6 +72,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             catch (Exception e)
             {
                 ApplicationLog.WriteError(e);
+                throw;
             }
         }
 

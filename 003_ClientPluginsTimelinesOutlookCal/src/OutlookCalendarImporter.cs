@@ -168,6 +168,7 @@ public static class OutlookCalendarImporter
                     Marshal.ReleaseComObject(item);
                 }
 
+                Marshal.ReleaseComObject(restrictedItems);
                 Marshal.ReleaseComObject(items);
                 Marshal.ReleaseComObject(folder);
             }

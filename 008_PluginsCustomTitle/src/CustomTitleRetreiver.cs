@@ -253,7 +253,7 @@ namespace Plugins.CustomTitle
                         fileContent = File.ReadAllText(path, Encoding.UTF8);
                     }
                 });
-                return fileContent.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Where(line =>
+                return fileContent.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).Where(line =>
                     !line.StartsWith("#")
                     && line.IndexOfAny(new char[] { '\t' }) > 0)
                     .Select(line =>

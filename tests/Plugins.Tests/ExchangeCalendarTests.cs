@@ -46,13 +46,14 @@ public class ExchangeCalendarTests
     private static string Show(Activity a) => $"{a.DisplayName} {a.StartTime:dd HH:mm}-{a.EndTime:dd HH:mm}{(a.IsActive ? "" : " inactive")}";
 
     [Fact]
-    public void DayViewShowsOffice365EventsClippedToTheDay()
+    public void DayViewShowsOffice365EventsClippedToTheDayOrReportsTheError()
     {
         var activities = TestHost.Host.LoadDay(Office365Timeline(), Day).Activities;
 
         Assert.Equal(new[] { "Planning (Room 2) (Blue, Project) 18 09:00-18 10:30", "Late call 18 23:00-19 00:00", "Holiday 18 00:00-19 00:00 inactive" },
             activities.Select(Show));
         Assert.All(activities, a => Assert.Equal("ExchangeCalendar", a.Group.DisplayName));
+        Assert.Contains("401", Assert.ThrowsAny<Exception>(() => TestHost.Host.LoadDay(Office365Timeline("expired"), Day)).GetBaseException().Message);
     }
 
     [Fact]

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
+using Oblatix.CyveTor.Client.Views;
 using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Timelines;
 using Xunit;
@@ -88,5 +91,21 @@ public class GoogleCalendarTests
         var model = Assert.IsType<AddGoogleCalendarTimelineViewModel>(wizard);
         Assert.Equal("CyveTor/GoogleCalendar", model.Title);
         Assert.True(model.AuthorizeCommand.CanExecute);
+    }
+
+    [Fact]
+    public void EditedTimelineWhoseCalendarsFailToLoadShowsTheErrorAndDoesNotFinish()
+    {
+        var wizard = (AddGoogleCalendarTimelineViewModel)TestHost.Host.Registry.AddTimelineViewModelFactories["CyveTor/GoogleCalendar"]();
+        wizard.State = new TimelineEditorWizardState { EditedTimeline = Timeline() };
+        File.WriteAllText(Path.Combine(TestHost.StubData, "google-calendar.json"), "not json");
+
+        wizard.OnViewLoaded(false);
+
+        Assert.True(SpinWait.SpinUntil(() => wizard.Error != null, TimeSpan.FromSeconds(10)));
+        var finish = typeof(AddGoogleCalendarTimelineViewModel).GetMethod("CanMoveToNextPageInternal", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.False((bool)finish.Invoke(wizard, null));
+        Assert.Equal("Please select at least one calendar", wizard.Error.Message);
+        Assert.Empty(wizard.State.UpdatedTimelines);
     }
 }

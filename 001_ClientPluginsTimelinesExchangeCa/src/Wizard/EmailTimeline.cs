@@ -170,7 +170,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 IsRefreshing = true;
                 _cancellationTokenSource = new System.Threading.CancellationTokenSource();
 
-                var configuredTask = _authentication.RefreshTokenSilentlyAsync(!_mock, _cancellationTokenSource.Token).ConfigureAwait(false);
+                var configuredTask = _authentication.RefreshTokenSilentlyAsync(!_mock, _cancellationTokenSource.Token).ConfigureAwait(true);
                 await configuredTask;
 
                 var calenderItemTask = _calendarService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);

@@ -148,7 +148,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				Title = String.IsNullOrEmpty(State.EditedTimeline.DisplayName)
 					? Translation.Current["TXT_GOOGLE_CALENDAR"]
 					: State.EditedTimeline.DisplayName;
-				await RefreshCalendars();
+				try
+				{
+					await RefreshCalendars();
+				}
+				catch (Exception exception)
+				{
+					Error = exception;
+				}
 			}
 
 			AuthorizeCommand.CanExecute = State.EditedTimeline == null;
@@ -158,6 +165,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 		{
 			try
 			{
+				Error = null;
 				IsRefreshing = true;
 				ShowCancelButton = true;
 				codeCancellationTokenSource = new CancellationTokenSource();
@@ -179,13 +187,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				codeCancellationTokenSource = null;
 			}
 
-			try
+			if (credential != null)
 			{
-				await RefreshCalendars();
-			}
-			catch (Exception exception)
-			{
-				Error = exception;
+				try
+				{
+					await RefreshCalendars();
+				}
+				catch (Exception exception)
+				{
+					Error = exception;
+				}
 			}
 
 			OnPropertyChanged(nameof(ConnectionSuccessful));
@@ -252,7 +263,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			editedTimeline.DisplayName = !String.IsNullOrEmpty(Title) ? Title : Translation.Current["TXT_GOOGLE_CALENDAR"];
 			editedTimeline.UpdateInterval = TimeSpan.FromMinutes(1440);
 
-			var checkedCalendar = CalendarList.Where(c => c.IsChecked).ToArray();
+			var checkedCalendar = (CalendarList ?? new GoogleCalendarListItem[0]).Where(c => c.IsChecked).ToArray();
 			if (!checkedCalendar.Any())
 			{
 				Error = new ArgumentException("Please select at least one calendar");

@@ -256,10 +256,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
 				outlookCalendarTimeline.SourceAddress = "";
 				outlookCalendarTimeline.UseCategories = UseCategories;
+				outlookCalendarTimeline.OutlookCalendars = outlookCalendars;
 
 				if (State.EditedTimeline == null)
 				{
-					outlookCalendarTimeline.OutlookCalendars = outlookCalendars;
 #pragma warning disable CA1849 // Call async methods when in an async method
 					State.AddTimeline(outlookCalendarTimeline);
 #pragma warning restore CA1849 // Call async methods when in an async method
@@ -292,7 +292,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 			{
 				if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out _))
 				{
-					UpdateInterval = "0";
+					UpdateInterval = "60";
 				}
 
 				if (!TryCreateTimeline())
