@@ -15,14 +15,14 @@ public partial class DocumentSocketServer
         DocumentCacheById.RemoveExpired();
         DocumentCacheByProcessName.RemoveExpired();
 
-        if (wssv?.IsListening == true)
+        if (webSocketServer?.IsListening == true)
             return;
 
         try
         {
-            wssv = new WebSocketServer(IPAddress.Loopback, port, false);
-            wssv.AddWebSocketService<DocumentExtension>("/");
-            wssv.Start();
+            webSocketServer = new WebSocketServer(IPAddress.Loopback, port, false);
+            webSocketServer.AddWebSocketService<DocumentExtension>("/");
+            webSocketServer.Start();
         }
         catch (Exception ex)
         {

@@ -36,24 +36,24 @@ public partial class DocumentSocketServer
     };
 
     private int port;
-    private WebSocketServer wssv;
+    private WebSocketServer webSocketServer;
 
     public DocumentSocketServer()
     {
         int? capacity = null;
         port = 3657;
-        var cacheDate = TimeSpan.FromMinutes(15);
+        var cacheDuration = TimeSpan.FromMinutes(15);
 
-        var aTimer = new Timer()
+        var cleanTimer = new Timer()
         {
             AutoReset = true,
             Interval = 600000 //(600.000ms) 10 minutes
         };
-        aTimer.Elapsed += (e, s) => Clean();
-        aTimer.Start();
+        cleanTimer.Elapsed += (sender, args) => Clean();
+        cleanTimer.Start();
 
-        DocumentCacheByProcessName = new LruCache<string, BrowserMessage>(maxCount: capacity, maxDuration: cacheDate, maxSize: capacity, onCalculateSize: null, timeout: null, cacheNullValues: true);
-        DocumentCacheById = new LruCache<int?, BrowserMessage>(maxCount: capacity, maxDuration: cacheDate, maxSize: capacity, onCalculateSize: null, timeout: null, cacheNullValues: true);
+        DocumentCacheByProcessName = new LruCache<string, BrowserMessage>(maxCount: capacity, maxDuration: cacheDuration, maxSize: capacity, onCalculateSize: null, timeout: null, cacheNullValues: true);
+        DocumentCacheById = new LruCache<int?, BrowserMessage>(maxCount: capacity, maxDuration: cacheDuration, maxSize: capacity, onCalculateSize: null, timeout: null, cacheNullValues: true);
         Clean();
     }
 
@@ -63,9 +63,7 @@ public partial class DocumentSocketServer
         if (message == null)
             return null;
         
-        var documentInfo = GetDocument(message);
-
-        return documentInfo;
+        return GetDocument(message);
     }
     
     private static DocumentInfo GetDocument(BrowserMessage message)

@@ -13,9 +13,6 @@ public class SocketDocumentRetreiver : IDocumentRetreiver
 
     public DocumentInfo GetDocument(ApplicationInfo application)
     {
-        var processName = application.ProcessName;
-        var processId = application.ProcessId;
-
-        return DocumentSocketServer.GetDocument(processName, processId);
+        return DocumentSocketServer.GetDocument(application.ProcessName, application.ProcessId);
     }
 }

@@ -13,8 +13,6 @@ public class SocketStatusProvider : IApplicationStatusProvider
         if (!isPrivate.HasValue)
             return null;
         
-        var status = isPrivate == false ? ApplicationStatus.Public : ApplicationStatus.Private;
-
-        return status;
+        return isPrivate == false ? ApplicationStatus.Public : ApplicationStatus.Private;
     }
 }
