@@ -52,7 +52,7 @@ namespace Plugins.BluebeamRevu
                     return null;
                 }
 
-                GetRecordsForAnalysisVersion(application.ProductMajorPart.Value);
+                GetRecordsForVersion(application.ProductMajorPart.Value);
                 var dataRecord = _cachedRecords
                                 .GetValueOrDefault(application.ProductMajorPart.Value)
                                 ?.GetValueOrDefault(patternTitle.TrimEnd('*'));
@@ -88,34 +88,34 @@ namespace Plugins.BluebeamRevu
             return firstAttempt ?? GetValue(@"\*" + @"\[" + @"(.*?)\]", title);
         }
 
-        private void GetRecordsForAnalysisVersion(int analysisVersion)
+        private void GetRecordsForVersion(int productMajor)
         {
-            var file = new FileInfo(GetPathToCacheProjectNames(analysisVersion));
+            var file = new FileInfo(GetPathToCacheProjectNames(productMajor));
 
             if (!file.Exists)
             {
-                if (!_cachedRecords.ContainsKey(analysisVersion))
+                if (!_cachedRecords.ContainsKey(productMajor))
                 {
                     ApplicationLog.WriteError($"Cache file on the path {file.FullName} doesn't exist", Array.Empty<object>());
-                    _cachedRecords.Add(analysisVersion, ReadOnlyDictionary<string, DocumentEntry>.Empty);
+                    _cachedRecords.Add(productMajor, ReadOnlyDictionary<string, DocumentEntry>.Empty);
                 }
 
                 return;
             }
 
-            if (_cachedRecords.GetValueOrDefault(analysisVersion) != null &&
-                file.LastWriteTimeUtc == _cacheUpdateTimes.GetValueOrDefault(analysisVersion))
+            if (_cachedRecords.GetValueOrDefault(productMajor) != null &&
+                file.LastWriteTimeUtc == _cacheUpdateTimes.GetValueOrDefault(productMajor))
             {
                 return;
             }
 
-            _cachedRecords[analysisVersion] = GetAllDataRecords(file)
+            _cachedRecords[productMajor] = GetAllDataRecords(file)
                                             .Select(dr => new { filename = Path.GetFileNameWithoutExtension(dr.FileName), dr })
                                             .GroupBy(obj => obj.filename)
                                             .Select(group => group.OrderByDescending(obj => obj.dr.LastWriteTime).First())
                                             .ToDictionary(obj => obj.filename, obj => obj.dr);
 
-            _cacheUpdateTimes[analysisVersion] = file.LastWriteTimeUtc;
+            _cacheUpdateTimes[productMajor] = file.LastWriteTimeUtc;
         }
 
         private DocumentEntry[] GetAllDataRecords(FileInfo file)
@@ -165,11 +165,11 @@ namespace Plugins.BluebeamRevu
             };
         }
 
-        private string GetPathToCacheProjectNames(int analysisVersion)
+        private string GetPathToCacheProjectNames(int productMajor)
         {
-            string aswPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            string localApplicationData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
-            return Path.Combine(Path.Combine(aswPath, $"Revu-cProject-v{analysisVersion}"), "projectindex.dat");
+            return Path.Combine(Path.Combine(localApplicationData, $"Revu-cProject-v{productMajor}"), "projectindex.dat");
         }
     }
 }

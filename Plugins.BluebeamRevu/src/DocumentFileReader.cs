@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 
+namespace Plugins.BluebeamRevu;
+
 internal class DocumentEntry
 {
     public DocumentEntry(string folder, string fileName, DateTime lastWriteTime, int number, string label, string kind)
@@ -24,28 +26,28 @@ internal class DocumentEntry
 
 internal static class DocumentFileReader
 {
-    public static DocumentEntry[] ReadEntries(BinaryReader fileStream)
+    public static DocumentEntry[] ReadEntries(BinaryReader reader)
     {
-        fileStream.ReadUInt32();
-        fileStream.ReadInt64();
-        uint numRecords = fileStream.ReadUInt32();
+        reader.ReadUInt32();
+        reader.ReadInt64();
+        uint numRecords = reader.ReadUInt32();
 
         return Enumerable.Range(1, (int)numRecords).Select(_ =>
         {
-            fileStream.ReadInt64();
-            fileStream.ReadBoolean();
-            return GetDataRecord(fileStream);
+            reader.ReadInt64();
+            reader.ReadBoolean();
+            return GetDataRecord(reader);
         }).ToArray();
     }
 
-    private static DocumentEntry GetDataRecord(BinaryReader fileStream)
+    private static DocumentEntry GetDataRecord(BinaryReader reader)
     {
-        string folder = fileStream.ReadString();
-        string fileName = fileStream.ReadString();
-        DateTime lastWriteTime = new DateTime(fileStream.ReadInt64());
-        int number = fileStream.ReadInt32();
-        string label = fileStream.ReadString();
-        string kind = fileStream.ReadString().Trim();
+        string folder = reader.ReadString();
+        string fileName = reader.ReadString();
+        DateTime lastWriteTime = new DateTime(reader.ReadInt64());
+        int number = reader.ReadInt32();
+        string label = reader.ReadString();
+        string kind = reader.ReadString().Trim();
 
         return new DocumentEntry(folder, fileName, lastWriteTime, number, label, kind);
     }
