@@ -93,26 +93,26 @@ namespace Plugins.CustomTitle
 
                 foreach (var rule in Rules.Where(r => string.Equals(application.ProcessName, r.ProcessName, StringComparison.OrdinalIgnoreCase)))
                 {
-                    var titlePart1 = string.Empty;
-                    var titlePart2 = string.Empty;
+                    var groupName = string.Empty;
+                    var documentName = string.Empty;
 
                     if (rule.GroupReplacement != null)
                     {
-                        if (!TryCreateTitlePart(application.WindowTitle, rule.GroupPattern, rule.GroupReplacement, out string title1Front))
+                        if (!TryCreateTitlePart(application.WindowTitle, rule.GroupPattern, rule.GroupReplacement, out string replacedGroup))
                         {
                             continue;
                         }
-                        titlePart1 = title1Front;
+                        groupName = replacedGroup;
                     }
                     else
                     {
-                        var match1 = Regex.Match(application.WindowTitle, rule.GroupPattern);
-                        if (match1.Success && match1.Groups.Count >= 2)
+                        var groupMatch = Regex.Match(application.WindowTitle, rule.GroupPattern);
+                        if (groupMatch.Success && groupMatch.Groups.Count >= 2)
                         {
-                            for(int i = 1; i < match1.Groups.Count; i++)
+                            for(int i = 1; i < groupMatch.Groups.Count; i++)
                             {
-                                titlePart1 = match1.Groups[i].ToString().Trim();
-                                if (!string.IsNullOrEmpty(titlePart1))
+                                groupName = groupMatch.Groups[i].ToString().Trim();
+                                if (!string.IsNullOrEmpty(groupName))
                                 {
                                     break;
                                 }
@@ -124,21 +124,21 @@ namespace Plugins.CustomTitle
                     {
                         if (rule.NameReplacement != null)
                         {
-                            if (!TryCreateTitlePart(application.WindowTitle, rule.NamePattern, rule.NameReplacement, out string title2Front))
+                            if (!TryCreateTitlePart(application.WindowTitle, rule.NamePattern, rule.NameReplacement, out string replacedName))
                             {
                                 continue;
                             }
-                            titlePart2 = title2Front;
+                            documentName = replacedName;
                         }
                         else
                         {
-                            var match2 = Regex.Match(application.WindowTitle, rule.NamePattern);
-                            if (match2.Success && match2.Groups.Count >= 2)
+                            var nameMatch = Regex.Match(application.WindowTitle, rule.NamePattern);
+                            if (nameMatch.Success && nameMatch.Groups.Count >= 2)
                             {
-                                for (int i = 1; i < match2.Groups.Count; i++)
+                                for (int i = 1; i < nameMatch.Groups.Count; i++)
                                 {
-                                    titlePart2 = match2.Groups[i].ToString().Trim();
-                                    if (!string.IsNullOrEmpty(titlePart2))
+                                    documentName = nameMatch.Groups[i].ToString().Trim();
+                                    if (!string.IsNullOrEmpty(documentName))
                                     {
                                         break;
                                     }
@@ -148,18 +148,18 @@ namespace Plugins.CustomTitle
                     }
                     else
                     {
-                        titlePart2 = titlePart1;
+                        documentName = groupName;
                     }
 
-                    if (!string.IsNullOrEmpty(titlePart1))
+                    if (!string.IsNullOrEmpty(groupName))
                     {
                         if (jumpListRecentFileRetriever.IsEnabled)
                         {
-                            var (path, jumpListFileRetryIsExceded) = jumpListRecentFileRetriever.GetRecentFilePathDocument(titlePart1, application.ProcessId.Value);
+                            var (path, jumpListFileRetryIsExceded) = jumpListRecentFileRetriever.GetRecentFilePathDocument(groupName, application.ProcessId.Value);
                             foundDocument = new DocumentInfo
                             {
-                                DocumentGroupName = titlePart1,
-                                DocumentName = path ?? titlePart2,
+                                DocumentGroupName = groupName,
+                                DocumentName = path ?? documentName,
                                 DocumentType = CustomTitlePlugin.KDocumentType,
                             };
 
@@ -175,8 +175,8 @@ namespace Plugins.CustomTitle
                         {
                             foundDocument = new DocumentInfo
                             {
-                                DocumentGroupName = titlePart1,
-                                DocumentName = titlePart2,
+                                DocumentGroupName = groupName,
+                                DocumentName = documentName,
                                 DocumentType = CustomTitlePlugin.KDocumentType,
                             };
 
@@ -286,19 +286,19 @@ namespace Plugins.CustomTitle
             public string NameReplacement { get; set; }
         }
 
-        internal static string GetRulePart(string[] ar, int index)
+        internal static string GetRulePart(string[] columns, int index)
         {
-            if (ar.Length <= index)
+            if (columns.Length <= index)
             {
                 return null;
             }
-            var s = ar[index]?.Trim();
-            if (s == null
-                || string.IsNullOrEmpty(s))
+            var part = columns[index]?.Trim();
+            if (part == null
+                || string.IsNullOrEmpty(part))
             {
                 return null;
             }
-            return s;
+            return part;
         }
     }
 }
