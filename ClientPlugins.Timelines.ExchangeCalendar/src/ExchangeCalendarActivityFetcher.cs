@@ -40,8 +40,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query,
             DefaultNodeBehavior defaultNodeBehavior)
         {
-            var title = "Calendar : " + timeline.DisplayString;
-
             Func<Group> group = () => timelineEntityFactory.Create<Group>(timeline);
             Func<Activity> calendarEvent = () => timelineEntityFactory.Create<Activity>(timeline);
             

@@ -73,8 +73,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         private Activity[] Enumerate(Timeline timeline, int startDate, int endDate)
         {
-            var title = "Calendar : " + timeline.DisplayString;
-            
             var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
             if (exchangeTimeline.AccessToken != null)
                 credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);

@@ -62,7 +62,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             {
                 var item = items[i];
 
-                if (item.IsAllDay && !(((DateTime)from.GetShiftedTime(dayStartShift)) == item.Start.DateTime))
+                if (item.IsAllDay && !(from.GetShiftedTime(dayStartShift) == item.Start.DateTime))
                     continue;
 
                 var eventWithTime = CalendarItemService.GetTimes(item, timezoneInfo, from.GetShiftedTime(dayStartShift), to.GetShiftedTime(dayStartShift));
@@ -74,8 +74,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                 var activity = getNewActivity();
                 activity.SourceId = item.Id;
-                var subject = item.Subject;
-                activity.DisplayName = subject + 
+                activity.DisplayName = item.Subject + 
                                             (!string.IsNullOrEmpty(item.Location?.DisplayName) ? " (" + item.Location.DisplayName + ")" : "") + 
                                             ((item.Categories != null && item.Categories.Count > 0) ? " (" + string.Join(", ", item.Categories) + ")" : "");
                 var detailsText = item.Subject;
@@ -108,11 +107,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             var results = new List<Activity>();
 
-            var groupTask = getNewGroup();
-            groupTask.Color = ColorHelper.RgbValuesToColor(48, 92, 167);
-            groupTask.DisplayName = Properties.Resources.DefaultGroupName;
-            groupTask.DisplayKey = groupTask.DisplayName;
-            groupTask.SourceId = Properties.Resources.DefaultGroupName;
+            var group = getNewGroup();
+            group.Color = ColorHelper.RgbValuesToColor(48, 92, 167);
+            group.DisplayName = Properties.Resources.DefaultGroupName;
+            group.DisplayKey = group.DisplayName;
+            group.SourceId = Properties.Resources.DefaultGroupName;
 
             foreach (CalendarItemType item in items)
             {
@@ -120,34 +119,33 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 (item.IsAllDayEvent && !(from.GetShiftedTime(dayStartShift) == item.Start.ToLocalTime()))
                     continue;
 
-                var activityTask = getNewActivity();
+                var activity = getNewActivity();
 
-                activityTask.SourceId = item.ItemId.Id;
-                var name = item.Subject;
+                activity.SourceId = item.ItemId.Id;
 
-                activityTask.DisplayName = name +
+                activity.DisplayName = item.Subject +
                                            (!string.IsNullOrEmpty(item.Location) ? " (" + item.Location + ")" : "") +
                                            ((item.Categories == null || item.Categories.Length == 0) ? "" : " (" + string.Join(", ", item.Categories) + ")");
                 var detailsText = item.Subject;
 
-                activityTask.DetailsDescription = activityTask.DisplayName.GetPluginDetailsDescription(detailsText);
-                activityTask.TooltipDescription = activityTask.DisplayName.GetPluginTooltipDescription(detailsText);
+                activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(detailsText);
+                activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(detailsText);
 
-                activityTask.Group = groupTask;
+                activity.Group = group;
 
                 if (item.IsAllDayEvent)
                 {
-                    activityTask.StartTime = from;
-                    activityTask.EndTime = to;
-                    activityTask.IsActive = false;
+                    activity.StartTime = from;
+                    activity.EndTime = to;
+                    activity.IsActive = false;
                 }
                 else
                 {
-                    activityTask.StartTime = from > item.Start.ToLocalTime() ? from : item.Start.ToLocalTime();
-                    activityTask.EndTime = to < item.End.ToLocalTime() ? to : item.End.ToLocalTime();
+                    activity.StartTime = from > item.Start.ToLocalTime() ? from : item.Start.ToLocalTime();
+                    activity.EndTime = to < item.End.ToLocalTime() ? to : item.End.ToLocalTime();
                 }
 
-                results.Add(activityTask);
+                results.Add(activity);
             }
 
             return results.ToArray();

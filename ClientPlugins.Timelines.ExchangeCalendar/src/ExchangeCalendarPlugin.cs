@@ -27,24 +27,24 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             Func<AddExchangeCalendarSourceTimelineViewModel> createAddExchangeCalendarSourceTimelineViewModel,
             ExchangeCalendarActivityFetcher exchangeCalendarActivityFetcher)
         {
-            var timelineType = new TimelineType(pluginContext.Spec, "CyveTor/ExchangeCalendar", () => translator.GetTranslation(PluginNameResourceId))
+            var timelineType = new TimelineType(pluginContext.Spec, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => translator.GetTranslation(PluginNameResourceId))
                 .WithAllowMultipleInstances();
 
-            timelineTypeRegistry.RegisterTimelineFactory<ExchangeCalendarTimeline>("CyveTor/ExchangeCalendar",
-                () => new ExchangeCalendarTimeline(timelineType, "CyveTor/ExchangeCalendar", "CyveTor/ExchangeCalendar", (Func<Timeline, string>)(tl => tl.TimelineType.GetDefaultDisplayName.Invoke())));
+            timelineTypeRegistry.RegisterTimelineFactory<ExchangeCalendarTimeline>(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
+                () => new ExchangeCalendarTimeline(timelineType, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, tl => tl.TimelineType.GetDefaultDisplayName.Invoke()));
 
             timelineTypeRegistry.RegisterTimeline(timelineType);
-            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>("CyveTor/ExchangeCalendar", () => new SingleGroupActivity());
+            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => new SingleGroupActivity());
 
-            sourceTypeRegistry.RegisterSourceType(new SourceType("CyveTor/ExchangeCalendar", () => translator.GetTranslation("CyveTor.Plugin.ExchangeCalendar.SourceTypeName"), 7)
+            sourceTypeRegistry.RegisterSourceType(new SourceType(ExchangeCalendarLoaderPluginConstants.SourceTypeName, () => translator.GetTranslation("CyveTor.Plugin.ExchangeCalendar.SourceTypeName"), 7)
                 .WithHelpTopic(WebTopics.HelpAddExchangeTimeline)
                 .WithIcon32Path("ClientPlugins.Timelines.ExchangeCalendar.Images.exchangeIcon48.png")
                 .WithGetDescription(() => translator.GetTranslation("CyveTor.Plugin.ExchangeCalendar.Description")));
 
-            sourceTypeRegistry.RegisterActivityFetcher("CyveTor/ExchangeCalendar", exchangeCalendarActivityFetcher);
+            sourceTypeRegistry.RegisterActivityFetcher(ExchangeCalendarLoaderPluginConstants.SourceTypeName, exchangeCalendarActivityFetcher);
 
-            sourceTypeRegistry.RegisterDayViewLoader("CyveTor/ExchangeCalendar", loader);
-            sourceTypeRegistry.RegisterAddTimelineViewModelFactory("CyveTor/ExchangeCalendar", createAddExchangeCalendarSourceTimelineViewModel);
+            sourceTypeRegistry.RegisterDayViewLoader(ExchangeCalendarLoaderPluginConstants.SourceTypeName, loader);
+            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(ExchangeCalendarLoaderPluginConstants.SourceTypeName, createAddExchangeCalendarSourceTimelineViewModel);
         }
     }
 }

@@ -149,10 +149,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             {
                 Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Translation.Current["CalendarTimeline"] : State.EditedTimeline.DisplayName;
 
-                var outlookTimeline = (ExchangeCalendarTimeline)State.EditedTimeline;
-                UpdateInterval = outlookTimeline.UpdateInterval.TotalSeconds.ToString();
-                if (outlookTimeline.AccessToken != null)
-                    _credentials.SetGlobalCredentialsFromTimelineOptions(outlookTimeline);
+                var exchangeTimeline = (ExchangeCalendarTimeline)State.EditedTimeline;
+                UpdateInterval = exchangeTimeline.UpdateInterval.TotalSeconds.ToString();
+                if (exchangeTimeline.AccessToken != null)
+                    _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
 
                 _mock = true;
 
@@ -168,13 +168,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 ConnectionStatusVisible = false;
                 ShowCancelButton = true;
                 IsRefreshing = true;
-                _cancellationTokenSource = new System.Threading.CancellationTokenSource();
+                _cancellationTokenSource = new CancellationTokenSource();
 
-                var configuredTask = _authentication.RefreshTokenSilentlyAsync(!_mock, _cancellationTokenSource.Token).ConfigureAwait(true);
-                await configuredTask;
+                await _authentication.RefreshTokenSilentlyAsync(!_mock, _cancellationTokenSource.Token).ConfigureAwait(true);
 
-                var calenderItemTask = _calendarService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
-                await calenderItemTask;
+                await _calendarService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
 
                 IsAuthSuccess = true;
 
