@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Oblatix.CyveTor.Client.Plugins;
 using Oblatix.CyveTor.Common;
+using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Groups;
 using Oblatix.CyveTor.Plugins.Timelines;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.CyveTorGrammar;
 using Oblatix.CyveTor.Shared.DayStartShifting;
 using Oblatix.CyveTor.Shared.Time;
 using CyveTor.GoogleCalendar;
@@ -15,14 +17,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 {
     public class GoogleCalendarActivityFetcher : IActivityFetcher
     {
-        private readonly Oblatix.CyveTor.Plugins.ITimelineEntityFactory timelineEntityFactory;
+        private readonly ITimelineEntityFactory timelineEntityFactory;
         private readonly GoogleCalendarImporter googleCalendarImporter;
-        private readonly Oblatix.CyveTor.Shared.AppSettings.GlobalAppSettings globalAppSettings;
+        private readonly GlobalAppSettings globalAppSettings;
 
         public GoogleCalendarActivityFetcher(
-            Oblatix.CyveTor.Plugins.ITimelineEntityFactory timelineEntityFactory,
+            ITimelineEntityFactory timelineEntityFactory,
             GoogleCalendarImporter googleCalendarImporter,
-            Oblatix.CyveTor.Shared.AppSettings.GlobalAppSettings globalAppSettings
+            GlobalAppSettings globalAppSettings
         )
         {
             this.timelineEntityFactory = timelineEntityFactory;
@@ -30,7 +32,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             this.globalAppSettings = globalAppSettings;
         }
 
-        public IEnumerable<Oblatix.CyveTor.Plugins.Activities.Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, Oblatix.CyveTor.Shared.CyveTorGrammar.DefaultNodeBehavior defaultNodeBehavior)
+        public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, DefaultNodeBehavior defaultNodeBehavior)
         {
             var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
 
@@ -41,10 +43,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 foreach (var currentEvent in googleCalendarImporter.GetEvents(
                              googleCalendarTimeline.TimelineKey,
                              () => timelineEntityFactory.Create<Group>(timeline),
-                             () => timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Activities.Activity>(timeline),
+                             () => timelineEntityFactory.Create<Activity>(timeline),
                              googleCalendarTimeline.CalendarsToShow,
-                             day.AsStartDateTime((TimeSpan)dayStartShift),
-                             day.AsEndDateTime((TimeSpan)dayStartShift)).OrderByDescending(a => a.EndTime))
+                             day.AsStartDateTime(dayStartShift),
+                             day.AsEndDateTime(dayStartShift)).OrderByDescending(a => a.EndTime))
                 {
                     yield return currentEvent;
                 }

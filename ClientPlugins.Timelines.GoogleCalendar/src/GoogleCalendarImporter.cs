@@ -32,44 +32,41 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             return _googleCalendarService
                 .GetCalendarEvents(timelineKey, from, to, calendarIds).Result
-                .SelectMany(a =>
+                .SelectMany(calendar =>
                 {
                     var group = createGroup();
-                    group.Color = a.Color;
-                    group.DisplayName = a.Title;
+                    group.Color = calendar.Color;
+                    group.DisplayName = calendar.Title;
                     group.DisplayKey = group.DisplayName;
-                    group.SourceId = a.Id;
+                    group.SourceId = calendar.Id;
 
                     var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
 
-                    return a.CalendarEvents
-                        .Where(b =>
+                    return calendar.CalendarEvents
+                        .Where(calendarEvent =>
                         {
-                            if (b.IsAllDay)
+                            if (calendarEvent.IsAllDay)
                             {
-                                var startTime = b.StartTime;
-                                var endTime = b.EndTime;
-
-                                return !(DateTimeHelper.FromUnshiftedDateTime(startTime.DateTime) > from.AsStartDate(dayStartShift)) &&
-                                       !(DateTimeHelper.FromUnshiftedDateTime(endTime.DateTime) < to.AsStartDate(dayStartShift));
+                                return !(DateTimeHelper.FromUnshiftedDateTime(calendarEvent.StartTime.DateTime) > from.AsStartDate(dayStartShift)) &&
+                                       !(DateTimeHelper.FromUnshiftedDateTime(calendarEvent.EndTime.DateTime) < to.AsStartDate(dayStartShift));
                             }
 
                             return true;
                         })
-                        .Select(b =>
+                        .Select(calendarEvent =>
                         {
                             var activity = createActivity();
 
-                            activity.SourceId = $"{group.GroupId}-{b.Id}";
-                            activity.DisplayName = b.Summary + (string.IsNullOrEmpty(b.Location) ? "" : $" ({b.Location})");
+                            activity.SourceId = $"{group.GroupId}-{calendarEvent.Id}";
+                            activity.DisplayName = calendarEvent.Summary + (string.IsNullOrEmpty(calendarEvent.Location) ? "" : $" ({calendarEvent.Location})");
 
-                            activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(b.Description);
+                            activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(calendarEvent.Description);
 
-                            activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(b.Description);
+                            activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(calendarEvent.Description);
 
                             activity.Group = group;
 
-                            if (b.IsAllDay)
+                            if (calendarEvent.IsAllDay)
                             {
                                 activity.StartTime = from;
                                 activity.EndTime = to;
@@ -77,8 +74,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                             }
                             else
                             {
-                                activity.StartTime = from > b.StartTime.DateTime ? from : b.StartTime.DateTime;
-                                activity.EndTime = to < b.EndTime.DateTime ? to : b.EndTime.DateTime;
+                                activity.StartTime = from > calendarEvent.StartTime.DateTime ? from : calendarEvent.StartTime.DateTime;
+                                activity.EndTime = to < calendarEvent.EndTime.DateTime ? to : calendarEvent.EndTime.DateTime;
                             }
 
                             return activity;

@@ -12,13 +12,11 @@ using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
     [Plugin]
-#pragma warning disable S101 // Types should be named in PascalCase
     public class GoogleCalendarPlugin
-#pragma warning restore S101 // Types should be named in PascalCase
     {
         public const string SourceTypeName = "CyveTor/GoogleCalendar";
         public const string TimelineTypeName = "CyveTor/GoogleCalendar";
-        private const string CyveTorName = "CyveTor.Plugin.GoogleCalendar.Name";
+        private const string PluginNameResourceId = "CyveTor.Plugin.GoogleCalendar.Name";
 
         public GoogleCalendarPlugin(
             ITranslator translator,
@@ -29,7 +27,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             Func<AddGoogleCalendarTimelineViewModel> createAddGoogleCalendarTimelineViewModel,
             GoogleCalendarActivityFetcher googleCalendarActivityFetcher)
         {
-            var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(CyveTorName))
+            var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(PluginNameResourceId))
                 .WithAllowMultipleInstances();
 
             timelineTypeRegistry.RegisterTimelineFactory<GoogleCalendarTimeline>(TimelineTypeName,
@@ -38,7 +36,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             timelineTypeRegistry.RegisterTimeline(timelineType);
             timelineTypeRegistry.RegisterTimelineEntityFactory<Activity>(TimelineTypeName, () => new Activity());
 
-            sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(CyveTorName), 8)
+            sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(PluginNameResourceId), 8)
                 .WithHelpTopic(WebTopics.HelpAddGoogleTimeline));
 
             sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName, googleCalendarActivityFetcher);

@@ -78,15 +78,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             return items.ToArray();
         }
 
-        private async Task LoadColorsAsync(string name)
+        private async Task LoadColorsAsync(string timelineKey)
         {
-            var service = await GetCalendarServiceAsync(name).ConfigureAwait(false);
+            var service = await GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
             CalendarColors = await GoogleApiService.GetColorsAsync(service);
         }
 
-        private async Task<CalendarService> GetCalendarServiceAsync(string name)
+        private async Task<CalendarService> GetCalendarServiceAsync(string timelineKey)
         {
-            UserCredential credential = await GetCredentialsAsync(name, CancellationToken.None);
+            UserCredential credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
             return new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credential,

@@ -252,7 +252,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				editedTimeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarPlugin.TimelineTypeName,
 					String.Empty);
 				editedTimeline.TimelineKey = tempTimelineKey;
-				editedTimeline.SourceTypeName = GoogleCalendarPlugin.TimelineTypeName;
+				editedTimeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
 				editedTimeline.SourceAddress = "";
 			}
 			else
