@@ -46,9 +46,9 @@ public class OutlookCalendarActivityFetcher : IActivityFetcher
                         outlookCalendarTimeline.UseCategories,
                         () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline),
                         () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline),
-                        WindowsDayStartShiftHelper.AsStartDateTime(day, (TimeSpan)dayStartShift),
-                        WindowsDayStartShiftHelper.AsEndDateTime(day, (TimeSpan)dayStartShift),
-                        (TimeSpan)dayStartShift);
+                        WindowsDayStartShiftHelper.AsStartDateTime(day, dayStartShift),
+                        WindowsDayStartShiftHelper.AsEndDateTime(day, dayStartShift),
+                        dayStartShift);
 
             foreach (var activity in enumerable.OrderByDescending(a => a.EndTime))
             {

@@ -54,7 +54,7 @@ public class OutlookCalendarDayViewLoader : IDayViewLoader
                                             () => timelineEntityFactory.Create<Activity>(timelineObject),
                                             fromLocalTime,
                                             toLocalTime,
-                                            (TimeSpan)globalAppSettings.GetSnapshot().GetDayStartShift()),
+                                            globalAppSettings.GetSnapshot().GetDayStartShift()),
                                         new Folder[0],
                                         null)),
                                 null);

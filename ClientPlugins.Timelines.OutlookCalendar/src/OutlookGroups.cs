@@ -8,19 +8,18 @@ namespace ClientPlugins.Timelines.OutlookCalendar;
 
 public class OutlookGroups : List<Group>
 {
-    private Group cm;
-    public Group DefaultGroup => cm;
+    private Group defaultGroup;
+    public Group DefaultGroup => defaultGroup;
 
     public void SetDefaultGroup(Group defaultGroup)
     {
-        var flag = Contains(cm);
-        if (flag)
+        if (Contains(this.defaultGroup))
         {
-            Remove(cm);
+            Remove(this.defaultGroup);
         }
 
-        cm = defaultGroup;
-        Add(cm);
+        this.defaultGroup = defaultGroup;
+        Add(this.defaultGroup);
     }
 
     /// <summary>
@@ -96,7 +95,7 @@ public class OutlookGroups : List<Group>
     /// <returns>Group named after the first of the categories. Returns default group if group can't be found.</returns>
     public Group GetGroup(string categories)
     {
-        if ((object)DefaultGroup == null)
+        if (DefaultGroup == null)
         {
             throw new Exception("Default group not found.");
         }
@@ -107,6 +106,6 @@ public class OutlookGroups : List<Group>
         }
 
         string groupCategories = categories.Split(';').First().Trim();
-        return this.FirstOrDefault((Group a) => a.DisplayName == groupCategories) ?? DefaultGroup;
+        return this.FirstOrDefault(a => a.DisplayName == groupCategories) ?? DefaultGroup;
     }
 }

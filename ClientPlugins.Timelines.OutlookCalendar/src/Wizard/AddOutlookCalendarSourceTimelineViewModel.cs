@@ -175,7 +175,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 			var outlookCalendarFolders = OutlookCalendarImporter.GetAllCalendarFolders();
 			OutlookCalendars = outlookCalendarFolders.Select(a => new OutlookCalendarModelItem { OutlookCalendarFolder = a }).ToList();
 
-			if (OutlookCalendars.Count() == 1)
+			if (OutlookCalendars.Count == 1)
 			{
 				OutlookCalendars[0].IsChecked = true;
 			}
@@ -218,19 +218,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 		{
 			try
 			{
-				List<OutlookCalendar> outlookCalendars;
-
-				{
-					outlookCalendars = OutlookCalendars
-						.Where(a => a.IsChecked)
-						.Select(a => new OutlookCalendar
-						{
-							Name = a.OutlookCalendarFolder.Name,
-							OutlookCalendarId = a.OutlookCalendarFolder.Id,
-							Color = GetCalendarFolderColor(a.OutlookCalendarFolder.Id)
-						})
-						.ToList();
-				}
+				var outlookCalendars = OutlookCalendars
+					.Where(a => a.IsChecked)
+					.Select(a => new OutlookCalendar
+					{
+						Name = a.OutlookCalendarFolder.Name,
+						OutlookCalendarId = a.OutlookCalendarFolder.Id,
+						Color = GetCalendarFolderColor(a.OutlookCalendarFolder.Id)
+					})
+					.ToList();
 
 				if (!outlookCalendars.Any())
 				{
@@ -241,8 +237,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
 				if (State.EditedTimeline == null)
 				{
-					outlookCalendarTimeline = (OutlookCalendarTimeline)m_timelineFactory.Create("OutlookCalendarTimeline", "OutlookCalendarTimeline");
-					outlookCalendarTimeline.SourceTypeName = "OutlookCalendarTimeline";
+					outlookCalendarTimeline = (OutlookCalendarTimeline)m_timelineFactory.Create(OutlookCalendarPlugin.TimelineTypeName, OutlookCalendarPlugin.TimelineTypeName);
+					outlookCalendarTimeline.SourceTypeName = OutlookCalendarPlugin.SourceTypeName;
 				}
 				else
 				{
@@ -252,7 +248,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 				outlookCalendarTimeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["TimelineEditorAddSourceTitle"];
 				outlookCalendarTimeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 60 : int.Parse(UpdateInterval));
 
-				OutlookCalendarImporter.GetEvents(outlookCalendars, UseCategories, () => m_timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Groups.Group>(outlookCalendarTimeline), () => m_timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Activities.Activity>(outlookCalendarTimeline), Clock.Now().Date, Clock.Now().AddDays(0).Date, m_globalAppSettings.GetSnapshot().GetDayStartShift());
+				OutlookCalendarImporter.GetEvents(outlookCalendars, UseCategories, () => m_timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Groups.Group>(outlookCalendarTimeline), () => m_timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Activities.Activity>(outlookCalendarTimeline), Clock.Now().Date, Clock.Now().Date, m_globalAppSettings.GetSnapshot().GetDayStartShift());
 
 				outlookCalendarTimeline.SourceAddress = "";
 				outlookCalendarTimeline.UseCategories = UseCategories;
