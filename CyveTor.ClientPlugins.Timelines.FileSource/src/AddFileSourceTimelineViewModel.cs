@@ -95,7 +95,7 @@ public class AddFileSourceTimelineViewModel : WizardModel<TimelineEditorWizardSt
 
         if (State.EditedTimeline == null)
         {
-            timeline = (FileSourceTimeline)_timelineFactory.Create("CyveTor/File", "CyveTor/Generic/Group");
+            timeline = (FileSourceTimeline)_timelineFactory.Create(FileSourcePlugin.TimelineTypeName, FileSourcePlugin.GenericTimelineTypeName);
         }
         else
         {
@@ -119,13 +119,11 @@ public class AddFileSourceTimelineViewModel : WizardModel<TimelineEditorWizardSt
 
     private void ConfigureFile()
     {
-        using var ViewModel = _createImportDelimitedFileViewModel();
+        using var viewModel = _createImportDelimitedFileViewModel();
+        viewModel.Initialize(CsvFileSourceSettings);
+        if (ViewHelper.ShowViewModelWindow(WindowHost, viewModel) == MessageButtons.Ok)
         {
-            ViewModel.Initialize(CsvFileSourceSettings);
-            if (ViewHelper.ShowViewModelWindow(WindowHost, ViewModel) == MessageButtons.Ok)
-            {
-                CsvFileSourceSettings = ViewModel.GetSettings();
-            }
+            CsvFileSourceSettings = viewModel.GetSettings();
         }
     }
 
