@@ -83,25 +83,25 @@ namespace Shared.Storage.Sqlite.Reporting.ActivityReport
                 "ActivityReport",
                 new SqlScriptDatabaseVersionUpdater(
                     new Version(1, 0, 0, 0),
-                    (EntityReportDbScripts.V1_0_0_0 + ActivityReportDbScripts.V1_0_0_0).Replace("{tablePrefix}", "Ar_")
+                    (EntityReportDbScripts.V1_0_0_0 + ActivityReportDbScripts.V1_0_0_0).Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix)
                 ),
                 new SqlScriptDatabaseVersionUpdater(
                     new Version(1, 0, 1, 0),
                     null,
-                    ActivityReportDbScripts.V1_0_1_0.Replace("{tablePrefix}", "Ar_")
+                    ActivityReportDbScripts.V1_0_1_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix)
                 ),
                 new SqlScriptDatabaseVersionUpdater(
                     new Version(2, 0, 0, 0),
                     EntityReportDbScripts.V1_0_0_0_Drop.Replace("{tablePrefix}", "Gr_") +
                     ActivityReportDbScripts.V1_0_0_0_GroupReportDrop.Replace("{tablePrefix}", "Gr_") +
-                    EntityReportDbScripts.V1_0_0_0_Drop.Replace("{tablePrefix}", "Ar_") +
-                    ActivityReportDbScripts.V1_0_1_0_Drop.Replace("{tablePrefix}", "Ar_") +
-                    EntityReportDbScripts.V2_0_0_0.Replace("{tablePrefix}", "Ar_") +
-                    ActivityReportDbScripts.V2_0_0_0.Replace("{tablePrefix}", "Ar_") +
-                    EnvironmentReportingScripts.V1_0_0_0.Replace("{tablePrefix}", "Ar_") +
-                    UserReportingScripts.V1_0_0_0.Replace("{tablePrefix}", "Ar_") +
-                    TeamReportingScripts.V1_0_0_0.Replace("{tablePrefix}", "Ar_") +
-                    CategoryReportingScripts.V1_0_0_0.Replace("{tablePrefix}", "Ar_"),
+                    EntityReportDbScripts.V1_0_0_0_Drop.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix) +
+                    ActivityReportDbScripts.V1_0_1_0_Drop.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix) +
+                    EntityReportDbScripts.V2_0_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix) +
+                    ActivityReportDbScripts.V2_0_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix) +
+                    EnvironmentReportingScripts.V1_0_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix) +
+                    UserReportingScripts.V1_0_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix) +
+                    TeamReportingScripts.V1_0_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix) +
+                    CategoryReportingScripts.V1_0_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix),
                     null,
                     (queryable, registryTable) =>
                     {
@@ -110,15 +110,15 @@ namespace Shared.Storage.Sqlite.Reporting.ActivityReport
                         );
                     }
                 ),
-                new SqliteActivityReportDbVersionUpdater_2_1_0_0(ActivityReportDbScripts.V2_1_0_0.Replace("{tablePrefix}", "Ar_")),
-                new SqliteActivityReportDbVersionUpdater_2_2_0_0(ActivityReportDbScripts.V2_2_0_0.Replace("{tablePrefix}", "Ar_")),
-                new SqliteActivityReportDbVersionUpdater_2_3_0_0(ActivityReportDbScripts.V2_3_0_0.Replace("{tablePrefix}", "Ar_")),
+                new SqliteActivityReportDbVersionUpdater_2_1_0_0(ActivityReportDbScripts.V2_1_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix)),
+                new SqliteActivityReportDbVersionUpdater_2_2_0_0(ActivityReportDbScripts.V2_2_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix)),
+                new SqliteActivityReportDbVersionUpdater_2_3_0_0(ActivityReportDbScripts.V2_3_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix)),
                 new SqlActivityReportDbVersionUpdater_2_3_1_0("Key"),
-                new SqliteActivityReportDbVersionUpdater_2_4_0_0(ActivityReportDbScripts.V2_4_0_0.Replace("{tablePrefix}", "Ar_")),
+                new SqliteActivityReportDbVersionUpdater_2_4_0_0(ActivityReportDbScripts.V2_4_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix)),
                 new SqlActivityReportDbVersionUpdater_2_4_1_0(),
                 new SqlActivityReportDbVersionUpdater_2_4_2_0("Key"),
-                new SqliteActivityReportDbVersionUpdater_2_5_0_0(ActivityReportDbScripts.V2_5_0_0.Replace("{tablePrefix}", "Ar_")),
-                new SqliteActivityReportDbVersionUpdater_2_6_0_0("Key", ActivityReportDbScripts.V2_6_0_0.Replace("{tablePrefix}", "Ar_"))
+                new SqliteActivityReportDbVersionUpdater_2_5_0_0(ActivityReportDbScripts.V2_5_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix)),
+                new SqliteActivityReportDbVersionUpdater_2_6_0_0("Key", ActivityReportDbScripts.V2_6_0_0.Replace("{tablePrefix}", SqliteActivityReportDatabaseProvider.TablePrefix))
             );
         }
     }

@@ -21,7 +21,7 @@ namespace Shared.Storage.Sqlite.Screenshots.Reporting
             builder.RegisterType<SqlScreenshotReportDatabase>().SingleInstance();
 
             builder.RegisterType<SqliteScreenshotReportDatabaseProvider>()
-                .As<Oblatix.CyveTor.Shared.Screenshots.Reporting.ISqlScreenshotReportDatabaseProvider>()
+                .As<ISqlScreenshotReportDatabaseProvider>()
                 .SingleInstance()
                 .AsSelf();
 
@@ -29,7 +29,7 @@ namespace Shared.Storage.Sqlite.Screenshots.Reporting
                 new []
                 {
                     new Oblatix.CyveTor.Shared.DatabaseInitialization.Sql.SqlScriptDatabaseVersionUpdater(new System.Version(1, 0, 0, 0),
-                        (ScreenshotReportDbScripts.V1_0_0_0).Replace("{tablePrefix}", "Sr_"))
+                        ScreenshotReportDbScripts.V1_0_0_0.Replace("{tablePrefix}", SqliteScreenshotReportDatabaseProvider.TablePrefix))
                 });
         }
     }
