@@ -36,7 +36,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         private readonly IPE _iPE;
         private readonly GlobalAppSettings _globalAppSettings;
 
-        private bool _mock;
+        private bool _isEditingTimeline;
 
         private CancellationTokenSource _cancellationTokenSource;
 
@@ -154,7 +154,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 if (exchangeTimeline.AccessToken != null)
                     _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
 
-                _mock = true;
+                _isEditingTimeline = true;
 
                 OnTestConnection();
             }
@@ -170,7 +170,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 IsRefreshing = true;
                 _cancellationTokenSource = new CancellationTokenSource();
 
-                await _authentication.RefreshTokenSilentlyAsync(!_mock, _cancellationTokenSource.Token).ConfigureAwait(true);
+                await _authentication.RefreshTokenSilentlyAsync(!_isEditingTimeline, _cancellationTokenSource.Token).ConfigureAwait(true);
 
                 await _calendarService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
 
